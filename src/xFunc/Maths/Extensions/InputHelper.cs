@@ -110,7 +110,7 @@ namespace xFunc.Maths.Extensions
         /// Gets a value indicating whether the <paramref name="c"/> is operator.
         /// </summary>
         /// <param name="c">The char to check.</param>
-        public static bool IsOperator(char c)
+        public static bool IsOperator(this char c)
         {
             // Only the four arithmetic signs count as operators; comparison and logical characters
             // from GetOperatorChar return false.
@@ -130,7 +130,7 @@ namespace xFunc.Maths.Extensions
         /// Gets a value indicating whether the <paramref name="c"/> is variable.
         /// </summary>
         /// <param name="c">The char to check.</param>
-        public static bool IsVariable(char c)
+        public static bool IsVariable(this char c)
         {
             return VARIABLES.Contains(c);
         }
@@ -160,7 +160,7 @@ namespace xFunc.Maths.Extensions
         /// Gets a value indicating whether the <paramref name="c"/> is constants.
         /// </summary>
         /// <param name="c">The char to check.</param>
-        public static bool IsConst(char c)
+        public static bool IsConst(this char c)
         {
             return CONSTANTS.Contains(c);
         }

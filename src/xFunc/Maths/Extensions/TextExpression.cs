@@ -294,11 +294,12 @@ namespace xFunc.Maths.Extensions
             if (exp is BinaryExpression binary)
             {
                 // Brackets are added around an operand on the left of a pow, unless it is itself
-                // div, pow, log or root. They are also added around add or sub under mul. For
-                // example, (a+b)*c keeps its grouping as "(a+b)*c".
+                // div, pow, log or root. They are also added around add or sub under mul, and on
+                // the right of a sub. For example, (a+b)*c keeps its grouping as "(a+b)*c", and
+                // a-(b-c) as "a-(b-c)".
                 bool needsBrackets =
                     (exp.Parent is Pow && InputExtensions.IsLeftNode(exp) && !(exp is Div) && !(exp is Pow) && !(exp is Log) && !(exp is Root))
-                    || (exp.Parent is Mul && (exp is Add || exp is Sub));
+                    || ((exp.Parent is Mul || (exp.Parent is Sub && InputExtensions.IsRightNode(exp))) && (exp is Add || exp is Sub));
 
                 string result = string.Empty;
                 if (needsBrackets)
