@@ -9,6 +9,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using Graph3D.Components;
 using xFunc.Maths;
+using Plane = Graph3D.Components.Plane;
 
 namespace Graph3D
 {

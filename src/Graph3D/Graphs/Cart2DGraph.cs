@@ -7,7 +7,10 @@ using xFunc.Maths;
 using xFunc.Maths.Expressions;
 using xFunc.Maths.Expressions.Collections;
 using xFunc.Maths.Extensions;
+using Graph3D.Graphs.Abstracts;
 using Math = System.Math;
+using Vector2 = Microsoft.Xna.Framework.Vector2;
+using Vector3 = Microsoft.Xna.Framework.Vector3;
 
 namespace Graph3D.Graphs
 {

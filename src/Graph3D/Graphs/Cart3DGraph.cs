@@ -1,8 +1,4 @@
-using Graph3D.Collections;
-using Graph3D.Events;
 using Graph3D.Graphs.Abstracts;
-using Graph3D.Models;
-using Graph3D.Utils;
 using Graph3D.ViewModels;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
