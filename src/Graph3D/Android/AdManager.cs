@@ -1,7 +1,6 @@
 using Android.App;
 using Android.Content;
 using Android.Gms.Ads;
-using Android.Gms.Ads.Doubleclick;
 using Android.OS;
 using Android.Views;
 using Android.Widget;

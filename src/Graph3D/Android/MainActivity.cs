@@ -8,7 +8,6 @@ using Android.OS;
 using Android.Runtime;
 using Android.Util;
 using Android.Views;
-using Android.Views.InputMethods;
 using Android.Widget;
 using GalaSoft.MvvmLight.Messaging;
 using Graph3D.Android.Adapters;

@@ -1,0 +1,7 @@
+namespace Microsoft.Phone.Tasks
+{
+    public enum MarketplaceContentType
+    {
+        Applications
+    }
+}
