@@ -57,7 +57,7 @@ namespace Graph3D.Tests
 
         public void OnGame(Action action)
         {
-            Assert.True(Game.Invoke(action).Wait(Timeout), "The game did not run the action in time.");
+            Assert.True(Game.Invoke(action).Wait(Timeout), "The game did not run the action in time. " + failure);
         }
 
         public void Dispose()

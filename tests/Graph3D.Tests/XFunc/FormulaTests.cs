@@ -11,8 +11,10 @@ namespace Graph3D.Tests.XFunc
 {
     /// <summary>
     /// The formula editor's jobs through the app's TextExpression, InputExtensions and Parser, as the
-    /// game and the graphs use them; no game is needed.
+    /// game and the graphs use them. They run with the app, once it has loaded its fonts: MathExtensions,
+    /// where validation records its state, keeps the font it finds when it is first used.
     /// </summary>
+    [Collection("App")]
     public class FormulaTests
     {
         private readonly Parser parser = new Parser();
