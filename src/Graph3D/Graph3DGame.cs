@@ -136,8 +136,9 @@ namespace Graph3D
 
             base.Initialize();
 
+            var glyph = CreateGlyph();
             foreach (var c in GLYPHS)
-                this.Models[c] = CreateGlyph();
+                this.Models[c] = glyph;
             this.grid2D = new Grid2D(this);
             this.grid2D.Initialize();
             this.grid3D = new Grid3D(this);
@@ -157,7 +158,8 @@ namespace Graph3D
         }
 
         /// <summary>
-        /// The placeholder glyph of a caption character: a flat square of about one glyph advance.
+        /// The placeholder glyph that every caption character draws: a flat square of about one
+        /// glyph advance.
         /// </summary>
         private Model CreateGlyph()
         {
