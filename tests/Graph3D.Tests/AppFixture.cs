@@ -3,6 +3,8 @@ using System.Diagnostics;
 using System.Threading;
 using AndroidHost;
 using Graph3D.Android;
+using Graph3D.Graphs.Abstracts;
+using xFunc.Maths;
 using Xunit;
 
 namespace Graph3D.Tests
@@ -49,15 +51,37 @@ namespace Graph3D.Tests
                 Thread.Sleep(50);
             }
             Activity = activity;
+            OnGame(() => Start = (Game.Graph, Game.IsValid, Game.Root.ToString(), Game.Root.IsValid()));
         }
 
         public MainActivity Activity { get; }
+
+        /// <summary>
+        /// What the game showed when it had started, before any test ran.
+        /// </summary>
+        public (BaseGraph Graph, bool IsValid, string Formula, bool FormulaIsValid) Start { get; private set; }
 
         public Graph3DGame Game => Graph3DGame.Current;
 
         public void OnGame(Action action)
         {
             Assert.True(Game.Invoke(action).Wait(Timeout), "The game did not run the action in time. " + failure);
+        }
+
+        /// <summary>
+        /// Waits until the game shows what a test checks, reading it on the game's thread.
+        /// </summary>
+        public void WaitFor(Func<Graph3DGame, bool> shown)
+        {
+            var watch = Stopwatch.StartNew();
+            bool done = false;
+            while (!done)
+            {
+                Assert.True(watch.Elapsed < Timeout, "The game did not show it in time. " + failure);
+                OnGame(() => done = shown(Game));
+                if (!done)
+                    Thread.Sleep(20);
+            }
         }
 
         public void Dispose()

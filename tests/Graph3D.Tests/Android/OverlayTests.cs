@@ -71,6 +71,18 @@ namespace Graph3D.Tests.Android
         }
 
         [Fact]
+        public void StartedAppLaysTheOverlayOverAnEmptyFormula()
+        {
+            // The container laid over the game view holds MainFragment's views.
+            Assert.NotNull(Find<ViewGroup>(1001).FindViewById<Spinner>(Resource.Id.mode));
+            // The empty formula shows no graph and is no error.
+            Assert.Equal(string.Empty, app.Start.Formula);
+            Assert.Null(app.Start.Graph);
+            Assert.True(app.Start.IsValid);
+            Assert.True(app.Start.FormulaIsValid);
+        }
+
+        [Fact]
         public void EachButtonOpensItsFragmentAndItsButtonTakesItAway()
         {
             Plot(FunctionType.FuncFX, "x");
@@ -97,9 +109,10 @@ namespace Graph3D.Tests.Android
             Click(Resource.Id.cmdResults);
             Assert.Null(Find<View>(Resource.Id.details));
 
+            // An f(x) that no longer reads keeps its last graph, but has no results.
+            Plot(FunctionType.FuncFX, "x");
             app.OnGame(() =>
             {
-                app.Game.Mode = FunctionType.FuncFX;
                 app.Game.Root = new TextExpression("sin(");
                 app.Game.Plot();
             });
@@ -204,7 +217,8 @@ namespace Graph3D.Tests.Android
             var details = Find<ListView>(Resource.Id.details);
             var rows = Enumerable.Range(0, details.Adapter.Count)
                 .Select(i => details.Adapter.GetView(i, null, details).FindViewById<TextView>(Resource.Id.lblResult).Text);
-            Assert.Equal(new[] { "x₁", "x₂" }, rows.Select(r => r.Substring(0, 2)));
+            Assert.Equal(new[] { "x₁≈-1", "x₂≈1" }, rows);
+            Assert.Equal("x ∈ [-10, 10]", Find<TextView>(Resource.Id.lblRange).Text);
             Click(Resource.Id.ok);
         }
 

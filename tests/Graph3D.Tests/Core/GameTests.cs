@@ -1,6 +1,5 @@
-using System;
-using System.Threading;
 using Graph3D.Graphs;
+using Graph3D.Graphs.Abstracts;
 using Xunit;
 using xFunc.Maths;
 using xFunc.Maths.Extensions;
@@ -19,12 +18,15 @@ namespace Graph3D.Tests.Core
 
         /// <summary>
         /// Types the formula into a new root as the keyboard does: characters into the focused
-        /// text, '^' as a power whose exponent is the next character.
+        /// text, '^' as a power whose exponent is the next character, '←' as Left and '⌫' as Back.
+        /// Gives the graph shown before.
         /// </summary>
-        private void Type(FunctionType mode, string formula)
+        private BaseGraph Type(FunctionType mode, string formula)
         {
+            BaseGraph before = null;
             app.OnGame(() =>
             {
+                before = app.Game.Graph;
                 app.Game.Mode = mode;
                 app.Game.Root = new TextExpression();
                 for (int i = 0; i < formula.Length; i++)
@@ -32,50 +34,48 @@ namespace Graph3D.Tests.Core
                     var text = (TextExpression)InputExtensions.GetFocusedExpression();
                     if (formula[i] == '^')
                         text.InsertExponent(formula[++i].ToString());
+                    else if (formula[i] == '←')
+                        InputExtensions.CursorLeft();
+                    else if (formula[i] == '⌫')
+                        text.Remove(false);
                     else
                         text.Insert(formula[i]);
                 }
             });
-            // The game plots in the Update after the text changed.
-            app.OnGame(() => { });
-        }
-
-        private static void WaitLoaded(Graph3DGame game)
-        {
-            for (int i = 0; i < 200 && !(game.Graph?.IsLoaded ?? false); i++)
-                Thread.Sleep(50);
-            Assert.True(game.Graph.IsLoaded);
+            return before;
         }
 
         [Fact]
         public void TypedFormulaOfXPlotsOverTheGrid()
         {
-            Type(FunctionType.FuncFX, "x^2-1");
+            var before = Type(FunctionType.FuncFX, "x^2-1");
 
+            app.WaitFor(g => g.Graph != before && (g.Graph?.IsLoaded ?? false));
             Assert.True(app.Game.IsValid);
             Assert.IsType<Cart2DGraph>(app.Game.Graph);
-            WaitLoaded(app.Game);
         }
 
         [Fact]
         public void TypedFormulaOfXAndYPlotsInTheBox()
         {
-            Type(FunctionType.FuncFXY, "sin(x)*cos(y)");
+            var before = Type(FunctionType.FuncFXY, "sin(x)*cos(xy)←←⌫");
 
+            Assert.Equal("sin(x)*cos(y)", app.Game.Root.ToString());
+            app.WaitFor(g => g.Graph != before && (g.Graph?.IsLoaded ?? false));
             Assert.True(app.Game.IsValid);
             Assert.IsType<Cart3DGraph>(app.Game.Graph);
-            WaitLoaded(app.Game);
         }
 
         [Fact]
         public void InvalidTextKeepsTheLastGraphAndShowsRed()
         {
-            Type(FunctionType.FuncFXY, "x*y");
+            var before = Type(FunctionType.FuncFXY, "x*y");
+            app.WaitFor(g => g.Graph != before && g.IsValid);
             var last = app.Game.Graph;
 
             Type(FunctionType.FuncFXY, "sin(");
 
-            Assert.False(app.Game.IsValid);
+            app.WaitFor(g => !g.IsValid);
             Assert.False(app.Game.Root.IsValid());
             Assert.Same(last, app.Game.Graph);
         }

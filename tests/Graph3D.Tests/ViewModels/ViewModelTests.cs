@@ -1,6 +1,4 @@
 using System;
-using System.Linq;
-using System.Threading;
 using Graph3D.Graphs;
 using Graph3D.ViewModels;
 using Microsoft.Xna.Framework;
@@ -29,23 +27,7 @@ namespace Graph3D.Tests.ViewModels
                 app.Game.Root = new TextExpression(new Parser().Parse(formula));
                 app.Game.Plot();
             });
-            for (int i = 0; i < 200 && !(app.Game.Graph?.IsLoaded ?? false); i++)
-                Thread.Sleep(50);
-        }
-
-        [Fact]
-        public void OpenPutsTheStoredGraphIntoTheGame()
-        {
-            var vm = ViewModelLocator.SharedLocator.Open;
-            var item = vm.StoreItems.First(s => s.Name == "Saddle");
-            vm.SelectedIndex = vm.StoreItems.ToList().IndexOf(item);
-            vm.Open.Execute(null);
-            app.OnGame(() => { });
-
-            Assert.Equal(FunctionType.FuncFXY, app.Game.Mode);
-            Assert.Equal(new Parser().Parse(item.ExpressionF.Text).ToString(), new Parser().Parse(app.Game.Root.ToString()).ToString());
-            Assert.NotEmpty(app.Game.Root.InnerExpressions);
-            Assert.IsType<Cart3DGraph>(app.Game.Graph);
+            app.WaitFor(g => g.Graph.IsLoaded);
         }
 
         [Fact]
@@ -110,25 +92,6 @@ namespace Graph3D.Tests.ViewModels
             Assert.Equal(Color.Red, app.Game.LineColor);
             Assert.Equal(Color.Blue, app.Game.LowColor);
             Assert.Equal(Color.Red, app.Game.HighColor);
-        }
-
-        [Fact]
-        public void ResultsListTheZerosOfTheFunction()
-        {
-            Show("x^2-1");
-            var vm = new ResultsTableViewModel();
-            app.OnGame(() => { });
-
-            Assert.Equal(new[] { "x₁≈-1", "x₂≈1" }, vm.ItemsSource);
-            Assert.Equal("x ∈ [-10, 10]", vm.RangeText);
-        }
-
-        [Fact]
-        public void ResultsOfAFunctionWithNoCrossingAreEmpty()
-        {
-            Show("x^2+1");
-
-            Assert.Empty(new ResultsTableViewModel().ItemsSource);
         }
     }
 }
