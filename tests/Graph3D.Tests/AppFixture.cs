@@ -5,6 +5,7 @@ using AndroidHost;
 using Graph3D.Android;
 using Graph3D.Graphs.Abstracts;
 using xFunc.Maths;
+using xFunc.Maths.Extensions;
 using Xunit;
 
 namespace Graph3D.Tests
@@ -66,6 +67,19 @@ namespace Graph3D.Tests
         public void OnGame(Action action)
         {
             Assert.True(Game.Invoke(action).Wait(Timeout), "The game did not run the action in time. " + failure);
+        }
+
+        /// <summary>
+        /// Puts the formula into the game as Open does: its structures rebuilt from the parsed text.
+        /// </summary>
+        public void Plot(FunctionType mode, string formula)
+        {
+            OnGame(() =>
+            {
+                Game.Mode = mode;
+                Game.Root = new TextExpression(new Parser().Parse(formula));
+                Game.Plot();
+            });
         }
 
         /// <summary>

@@ -57,19 +57,6 @@ namespace Graph3D.Tests.Android
             return value;
         }
 
-        /// <summary>
-        /// Puts the formula into the game as Open does: its structures rebuilt from the parsed text.
-        /// </summary>
-        private void Plot(FunctionType mode, string formula)
-        {
-            app.OnGame(() =>
-            {
-                app.Game.Mode = mode;
-                app.Game.Root = new TextExpression(new Parser().Parse(formula));
-                app.Game.Plot();
-            });
-        }
-
         [Fact]
         public void StartedAppLaysTheOverlayOverAnEmptyFormula()
         {
@@ -85,7 +72,7 @@ namespace Graph3D.Tests.Android
         [Fact]
         public void EachButtonOpensItsFragmentAndItsButtonTakesItAway()
         {
-            Plot(FunctionType.FuncFX, "x");
+            app.Plot(FunctionType.FuncFX, "x");
             var jobs = new[]
             {
                 (Open: Resource.Id.cmdSettings, Shows: Resource.Id.viewpager, Close: Resource.Id.ok),
@@ -105,12 +92,12 @@ namespace Graph3D.Tests.Android
         [Fact]
         public void ResultsAreForAValidFxOnly()
         {
-            Plot(FunctionType.FuncFXY, "x");
+            app.Plot(FunctionType.FuncFXY, "x");
             Click(Resource.Id.cmdResults);
             Assert.Null(Find<View>(Resource.Id.details));
 
             // An f(x) that no longer reads keeps its last graph, but has no results.
-            Plot(FunctionType.FuncFX, "x");
+            app.Plot(FunctionType.FuncFX, "x");
             app.OnGame(() =>
             {
                 app.Game.Root = new TextExpression("sin(");
@@ -211,7 +198,7 @@ namespace Graph3D.Tests.Android
         [Fact]
         public void ResultsListTheCrossings()
         {
-            Plot(FunctionType.FuncFX, "x^2-1");
+            app.Plot(FunctionType.FuncFX, "x^2-1");
             Click(Resource.Id.cmdResults);
 
             var details = Find<ListView>(Resource.Id.details);

@@ -3,9 +3,7 @@ using Graph3D.Graphs;
 using Graph3D.ViewModels;
 using Microsoft.Xna.Framework;
 using Xunit;
-using xFunc.Maths;
 using xFunc.Maths.Expressions;
-using xFunc.Maths.Extensions;
 
 namespace Graph3D.Tests.ViewModels
 {
@@ -17,17 +15,6 @@ namespace Graph3D.Tests.ViewModels
         public ViewModelTests(AppFixture app)
         {
             this.app = app;
-        }
-
-        private void Show(string formula)
-        {
-            app.OnGame(() =>
-            {
-                app.Game.Mode = FunctionType.FuncFX;
-                app.Game.Root = new TextExpression(new Parser().Parse(formula));
-                app.Game.Plot();
-            });
-            app.WaitFor(g => g.Graph.IsLoaded);
         }
 
         [Fact]
@@ -79,7 +66,8 @@ namespace Graph3D.Tests.ViewModels
         [Fact]
         public void ColorChangeReplotsAndDefaultPutsItBack()
         {
-            Show("x^2-1");
+            app.Plot(FunctionType.FuncFX, "x^2-1");
+            app.WaitFor(g => g.Graph.IsLoaded);
             var vm = ViewModelLocator.SharedLocator.Colors;
             vm.LineColorIndex = Array.IndexOf(vm.ColorNames, "Green");
             app.OnGame(() => { });
