@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using xFunc.Maths;
 using xFunc.Maths.Expressions;
 using xFunc.Maths.Expressions.Collections;
@@ -75,6 +76,79 @@ namespace Graph3D.Tests.XFunc
                 Assert.True(root.Validate());
                 // 2·(2/4) + √9 + 2³ − det{{1,2},{3,4}} + ∫₀¹ x dx
                 Assert.Equal(1 + 3 + 8 + 2 + 0.5, (double)Run(root.ToString(), 2), 6);
+            }
+            finally
+            {
+                focused?.Focus();
+            }
+        }
+
+        [Fact]
+        public void BackspaceAtACellStartStepsBackThroughTheMatrix()
+        {
+            IExpression focused = InputExtensions.GetFocusedExpression();
+            try
+            {
+                // Three columns, two rows, then a root after it.
+                var root = new TextExpression();
+                root.Focus();
+                root.InsertMatrix(3, 2);
+                var matrix = (Matrix)root.GetExpression(0);
+                InputExtensions.Focus(root);
+                InputExtensions.SetCursorIndex(root, 1);
+                root.InsertSqrt();
+
+                // Left along the row, to the last column of the row above, into the last cell.
+                foreach (var (from, to) in new[] { (matrix[0][2], matrix[0][1]), (matrix[1][0], matrix[0][2]) })
+                {
+                    InputExtensions.Focus(from);
+                    Focused.Remove(false);
+                    Assert.Same(to, Focused);
+                }
+                InputExtensions.Focus(root);
+                InputExtensions.SetCursorIndex(root, 1);
+                root.Remove(false);
+                Assert.Same(matrix[1][2], Focused);
+
+                // At the first cell the matrix goes; the root after it keeps its structure.
+                InputExtensions.Focus(matrix[0][0]);
+                Focused.Remove(false);
+                Assert.Equal("$", root.Text);
+                Assert.IsType<Sqrt>(root.GetExpression(0));
+
+                // A matrix inside an inverse goes with it.
+                root = new TextExpression();
+                root.Focus();
+                root.InsertInverse(3, 2);
+                Focused.Remove(false);
+                Assert.Equal(string.Empty, root.Text);
+            }
+            finally
+            {
+                focused?.Focus();
+            }
+        }
+
+        [Fact]
+        public void ExponentOfANumberKeepsTheStructuresAfterIt()
+        {
+            IExpression focused = InputExtensions.GetFocusedExpression();
+            try
+            {
+                var root = new TextExpression();
+                root.Focus();
+                foreach (var c in "xyz")
+                {
+                    Focused.InsertSqrt();
+                    Type(c + "→");
+                }
+                InputExtensions.SetCursorIndex(root, 0);
+                Type("12");
+                root.InsertExponent("2");
+
+                Assert.Equal("$$$$", root.Text);
+                Assert.IsType<Pow>(root.GetExpression(0));
+                Assert.Equal(new[] { "x", "y", "z" }, Enumerable.Range(1, 3).Select(i => ((TextExpression)((Sqrt)root.GetExpression(i)).Argument).Text));
             }
             finally
             {

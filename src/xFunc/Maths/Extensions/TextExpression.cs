@@ -176,7 +176,7 @@ namespace xFunc.Maths.Extensions
         /// vectors, conditions, multi-argument forms, div, pow, log and root) become a single key
         /// char. Their children are rewrapped as TextExpressions so they can be edited in place.
         /// Only add, mul and other plain binary operators are spelled out inline with their
-        /// operator char. Any other node type gives null.
+        /// operator char. Any other node type is spelled as its own text, as a number is.
         /// </summary>
         private string GetText(IExpression exp)
         {
@@ -329,7 +329,8 @@ namespace xFunc.Maths.Extensions
                 return result;
             }
 
-            return null;
+            tmp += exp.ToString();
+            return exp.ToString();
         }
 
         /// <summary>
@@ -428,7 +429,8 @@ namespace xFunc.Maths.Extensions
         /// Called when backspace reaches the start of a field. It decides what happens next from
         /// the kind of owning structure. It either dissolves the owning structure in the outer
         /// text, or moves focus to the earlier field. The casts assume the structure sits directly
-        /// in a TextExpression.
+        /// in a TextExpression, or, for a matrix made by InsertInverse or InsertTranspose, in that
+        /// node.
         /// </summary>
         private void RemoveFromParent()
         {
@@ -473,7 +475,7 @@ namespace xFunc.Maths.Extensions
             else if (Parent is Matrix || Parent is Vector || Parent is DefiniteIntegral ||
                      Parent is Derivative || Parent is NDerivative || Parent is Solve)
             {
-                RemoveAndFocus((TextExpression)Parent.Parent);
+                RemoveAndFocus(Parent.Parent as TextExpression ?? (TextExpression)Parent.Parent.Parent);
             }
             else if (Parent is Condition condition && condition.Parent is MultiCondition multiCondition)
             {
@@ -536,8 +538,9 @@ namespace xFunc.Maths.Extensions
         /// <summary>
         /// Dissolves the structure at index into this text. A function keeps its argument text. A
         /// binary node joins left and right, and the cursor lands at the seam. A matrix, vector,
-        /// integral, nth derivative or solve is dropped with its contents. If index holds no
-        /// structure, the whole text is cleared.
+        /// integral, nth derivative or solve, or an inverse or transpose of a matrix, is dropped
+        /// with its contents, and later keys shift down. If index holds no structure, the whole
+        /// text is cleared.
         /// </summary>
         private void ReplaceContent(int index)
         {
@@ -548,9 +551,8 @@ namespace xFunc.Maths.Extensions
                 return;
             }
 
-            if (expression is UnaryExpression unary)
+            if (expression is UnaryExpression unary && unary.Argument is TextExpression argument)
             {
-                var argument = (TextExpression)unary.Argument;
                 Text = Text.Remove(index, 1);
                 RemoveExpression(index);
                 if (!argument.IsEmpty())
@@ -587,10 +589,12 @@ namespace xFunc.Maths.Extensions
             }
 
             if (InputExtensions.IsMatrix(expression) || InputExtensions.IsVector(expression) ||
-                InputExtensions.IsIntegral(expression) || expression is NDerivative || expression is Solve)
+                InputExtensions.IsIntegral(expression) || expression is NDerivative || expression is Solve ||
+                InputExtensions.IsMatrix((expression as UnaryExpression)?.Argument))
             {
                 Text = Text.Remove(index, 1);
                 RemoveExpression(index);
+                RearrangeAfterDelete(index);
                 return;
             }
 
@@ -628,12 +632,12 @@ namespace xFunc.Maths.Extensions
                     {
                         // Steps back one column in the same row, or to the last column of the
                         // previous row.
-                        InputExtensions.Focus(((Vector)matrix.Arguments[column - 1]).Arguments[row]);
+                        InputExtensions.Focus(((Vector)matrix.Arguments[row]).Arguments[column - 1]);
                         return;
                     }
                     if (row > 0)
                     {
-                        InputExtensions.Focus(((Vector)matrix.Arguments[InputExtensions.GetColumnSize(matrix) - 1]).Arguments[row - 1]);
+                        InputExtensions.Focus(((Vector)matrix.Arguments[row - 1]).Arguments[InputExtensions.GetColumnSize(matrix) - 1]);
                         return;
                     }
                     RemoveFromParent();
@@ -824,7 +828,7 @@ namespace xFunc.Maths.Extensions
                 else if (expression is Matrix)
                 {
                     Matrix matrix = InputExtensions.AsMatrix(expression);
-                    InputExtensions.Focus(((Vector)matrix.Arguments[InputExtensions.GetColumnSize(matrix) - 1]).Arguments[InputExtensions.GetRowSize(matrix) - 1]);
+                    InputExtensions.Focus(((Vector)matrix.Arguments[InputExtensions.GetRowSize(matrix) - 1]).Arguments[InputExtensions.GetColumnSize(matrix) - 1]);
                 }
                 else if (expression is Vector)
                 {
@@ -1301,8 +1305,9 @@ namespace xFunc.Maths.Extensions
             InputExtensions.SetCursorIndex(exponentExpression, exponent.Length);
             InsertBinary(new Pow(baseExpression, exponentExpression));
 
-            // Keys past the removed base move down by its length. The new '$' sits at startIndex.
-            var keysToShift = InnerExpressions.Where(i => i.Key > startIndex + removed.Length - 1).Select(k => k.Key).ToArray();
+            // Keys past the removed base move down by its length, lowest first, so that a moved key
+            // never overwrites one not yet moved. The new '$' sits at startIndex.
+            var keysToShift = InnerExpressions.Where(i => i.Key > startIndex + removed.Length - 1).Select(k => k.Key).OrderBy(k => k).ToArray();
             foreach (int key in keysToShift)
             {
                 IExpression moved = InnerExpressions[key];
