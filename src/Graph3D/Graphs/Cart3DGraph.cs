@@ -213,7 +213,7 @@ namespace Graph3D.Graphs
             base.Initialize();
 
             // The array sizes must match the buffer capacities, because UpdateVertexBuffer uploads
-            // whole arrays into them.
+            // up to whole arrays into them.
             verticesFXY = new VertexPositionNormalColor[65536];
             vertexFXYBuffer = new DynamicVertexBuffer(GraphicsDevice, typeof(VertexPositionNormalColor), 65536, BufferUsage.WriteOnly);
 
@@ -258,7 +258,7 @@ namespace Graph3D.Graphs
                 {
                     GraphicsDevice.DepthStencilState = DepthStencilState.Default;
                     GraphicsDevice.BlendState = BlendState.Additive;
-                    eff.Alpha = this.WireAlpha * alpha * Opacity;
+                    eff.Alpha = alpha;
                     DrawWire(eff);
                 }
             }
@@ -266,14 +266,15 @@ namespace Graph3D.Graphs
         /// <summary>
         /// The surface is drawn with depth testing off and alpha blending, so overlapping
         /// translucent triangles blend regardless of their order. Vertex count / 3 gives whole
-        /// triangles, and any leftover vertices are ignored.
+        /// triangles, and any leftover vertices are ignored. The effect comes with Draw's alpha,
+        /// which the surface's own alpha multiplies.
         /// </summary>
         private void DrawSurface(BasicEffect effect)
         {
             if (verticesLength > 2)
             {
                 effect.GraphicsDevice.SetVertexBuffer(vertexFXYBuffer);
-                effect.Alpha = SurfaceAlpha * Opacity;
+                effect.Alpha *= SurfaceAlpha * Opacity;
                 GraphicsDevice.DepthStencilState = DepthStencilState.None;
                 GraphicsDevice.BlendState = BlendState.AlphaBlend;
 
@@ -289,13 +290,13 @@ namespace Graph3D.Graphs
         }
         /// <summary>
         /// Wire lines use additive blending over the surface, with the depth test on. Each pair of
-        /// vertices makes one line.
+        /// vertices makes one line. As for the surface, the wire's alpha multiplies Draw's.
         /// </summary>
         private void DrawWire(BasicEffect effect)
         {
             if (linesLength > 1)
             {
-                effect.Alpha = WireAlpha * Opacity;
+                effect.Alpha *= WireAlpha * Opacity;
                 effect.VertexColorEnabled = true;
                 effect.EmissiveColor = lineColor.ToVector3();
                 effect.LightingEnabled = false;
@@ -367,11 +368,11 @@ namespace Graph3D.Graphs
         }
 
         /// <summary>
-        /// Unlike AddTriangle, this method has no capacity check of its own.
+        /// As in AddTriangle, the cap of 65534 leaves room for both vertices in the 65536-slot array.
         /// </summary>
         private void AddLine(Vector3 p1, Vector3 p2, float alpha)
         {
-            if (ContainsNaN(p1, p2))
+            if (lineIndex >= 65534 || ContainsNaN(p1, p2))
                 return;
 
             p1 = MapRange(p1);
@@ -405,8 +406,8 @@ namespace Graph3D.Graphs
         /// <summary>
         /// Rebuilds the surface and wire arrays from scratch for the current ranges and Time. The
         /// work runs under a lock on this instance so that two rebuilds never interleave their
-        /// writes to the shared arrays and indices. A rebuild that is cancelled before the lock is
-        /// taken does nothing.
+        /// writes to the shared arrays and indices, and Draw uploads none half written. A rebuild
+        /// that is cancelled before the lock is taken does nothing.
         /// </summary>
         protected override void Create(CancellationToken token)
         {
@@ -427,9 +428,9 @@ namespace Graph3D.Graphs
                 var rangeZ = Ranges["z"].Value;
                 var t = Time;
 
-                // The sample grid is allocated only on the first build, with its size taken from
-                // the range counts at that moment.
-                if (results == null)
+                // The sample grid is allocated on the first build, and again whenever the range
+                // counts no longer match its size.
+                if (results == null || results.GetLength(0) != rangeX.Count() || results.GetLength(1) != rangeY.Count())
                     results = new Vector3[rangeX.Count(), rangeY.Count()];
                 // These track the minimum (m1..m3) and maximum (m4..m6) of x, y and z over the
                 // points inside the ranges. NaN means nothing has been seen yet. Only the z pair
@@ -541,23 +542,32 @@ namespace Graph3D.Graphs
             }
         }
         /// <summary>
-        /// This runs on every draw. It uploads the whole fixed-size array rather than only the
-        /// written slots, so the counts always equal the array length (65536).
+        /// This runs on every draw. It uploads only the slots that the last build wrote, and the
+        /// counts are theirs. While a build holds the lock, the buffers keep the last upload.
         /// </summary>
         private void UpdateVertexBuffer()
         {
-            if (verticesFXY.Length > 2)
+            if (!Monitor.TryEnter(this))
+                return;
+            try
             {
-                vertexFXYBuffer.SetData(verticesFXY);
-                verticesLength = verticesFXY.Length;
+                if (vertexIndex > 2)
+                {
+                    vertexFXYBuffer.SetData(verticesFXY, 0, vertexIndex);
+                    verticesLength = vertexIndex;
+                }
+                else verticesLength = 0;
+                if (lineIndex > 1)
+                {
+                    vertexFXYLineBuffer.SetData(linesFXY, 0, lineIndex);
+                    linesLength = lineIndex;
+                }
+                else linesLength = 0;
             }
-            else verticesLength = 0;
-            if (linesFXY.Length > 1)
+            finally
             {
-                vertexFXYLineBuffer.SetData(linesFXY);
-                linesLength = linesFXY.Length;
+                Monitor.Exit(this);
             }
-            else linesLength = 0;
         }
 
         /// <summary>

@@ -67,6 +67,39 @@ namespace Graph3D.Tests.Core
         }
 
         [Fact]
+        public void SurfaceRebuildsOverFinerRanges()
+        {
+            var ranges = (app.Game.RangeX, app.Game.RangeY);
+            try
+            {
+                // A fine grid has more wire lines than the buffer holds; then a rebuild samples more still.
+                app.OnGame(() =>
+                {
+                    app.Game.RangeX = app.Game.RangeY = new Range(-10, 10, 200);
+                    app.Game.Mode = FunctionType.FuncFXY;
+                    app.Game.Root = new TextExpression("x*y");
+                    app.Game.Plot();
+                });
+                var graph = app.Game.Graph;
+                foreach (var count in new[] { 200, 250 })
+                {
+                    System.Threading.Tasks.Task build = null;
+                    app.OnGame(() =>
+                    {
+                        graph.Ranges["x"] = new Range(-10, 10, count);
+                        build = graph.CreateAsync();
+                    });
+                    Assert.True(build.Wait(AppFixture.Timeout));
+                    Assert.True(graph.IsLoaded);
+                }
+            }
+            finally
+            {
+                app.OnGame(() => (app.Game.RangeX, app.Game.RangeY) = ranges);
+            }
+        }
+
+        [Fact]
         public void InvalidTextKeepsTheLastGraphAndShowsRed()
         {
             var before = Type(FunctionType.FuncFXY, "x*y");
