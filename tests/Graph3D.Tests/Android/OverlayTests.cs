@@ -9,6 +9,7 @@ using Android.Views;
 using Android.Widget;
 using GalaSoft.MvvmLight.Messaging;
 using Graph3D.Android;
+using Graph3D.Android.Fragments;
 using Graph3D.ViewModels;
 using Plugin.InAppBilling;
 using Xunit;
@@ -207,6 +208,10 @@ namespace Graph3D.Tests.Android
             Assert.Equal(new[] { "x₁≈-1", "x₂≈1" }, rows);
             Assert.Equal("x ∈ [-10, 10]", Find<TextView>(Resource.Id.lblRange).Text);
             Click(Resource.Id.ok);
+
+            // Android makes the fragment again without arguments after a rotation.
+            var restored = (ResultsFragment)Activator.CreateInstance(typeof(ResultsFragment));
+            Assert.Equal(new[] { "x₁≈-1", "x₂≈1" }, restored.ViewModel.ItemsSource);
         }
 
         [Fact]

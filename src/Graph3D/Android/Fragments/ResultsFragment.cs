@@ -11,6 +11,15 @@ namespace Graph3D.Android.Fragments
 {
     public class ResultsFragment : Fragment
     {
+        /// <summary>
+        /// Android creates the fragment again with this one after a rotation or a restore; the results
+        /// are then worked out again for the graph on screen.
+        /// </summary>
+        public ResultsFragment()
+            : this(new ResultsTableViewModel())
+        {
+        }
+
         public ResultsFragment(ResultsTableViewModel viewModel)
         {
             ViewModel = viewModel;
