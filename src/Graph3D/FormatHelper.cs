@@ -112,12 +112,12 @@ namespace Graph3D
 
             // A double with an integer value is shown with '='. Every other value, including
             // Complex and string, is marked with '≈'.
-            return FormatHelper.GetFormattedValue(value, null, !(((value is double) && (((double)value) == ((int)((double)value))))), false);
+            return FormatHelper.GetFormattedValue(value, null, !(((value is double) && (((double)value) == Math.Floor((double)value)))), false);
         }
 
         public static string GetFormattedValue(object value, string variable)
         {
-            return FormatHelper.GetFormattedValue(value, variable, !(((value is double) && (((double)value) == ((int)((double)value))))), false);
+            return FormatHelper.GetFormattedValue(value, variable, !(((value is double) && (((double)value) == Math.Floor((double)value)))), false);
         }
 
         public static string GetFormattedValue(object value, bool approximated)
@@ -128,7 +128,7 @@ namespace Graph3D
         public static string GetFormattedValueWithPlusMinus(object value, string variable)
         {
 
-            return FormatHelper.GetFormattedValue(value, variable, !(((value is double) && (((double)value) == ((int)((double)value))))), true);
+            return FormatHelper.GetFormattedValue(value, variable, !(((value is double) && (((double)value) == Math.Floor((double)value)))), true);
         }
 
         /// <summary>
@@ -184,7 +184,7 @@ namespace Graph3D
 
         public static char GetSubscript(char c)
         {
-            if (c >= '0' && c <= ':')
+            if (c >= '0' && c <= '9')
             {
                 var index = '₀';
                 // Digits map to their subscript by offset from '₀'. For example, '3' becomes '₃'.

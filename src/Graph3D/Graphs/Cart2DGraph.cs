@@ -375,7 +375,7 @@ namespace Graph3D.Graphs
                         // The imaginary curve is drawn only when at least one sample had a nonzero
                         // imaginary part. A purely real function in complex mode therefore shows a
                         // single line.
-                        if (z.Imaginary != 0)
+                        if (z.Imaginary != 0 && !double.IsNaN(z.Imaginary))
                             this.containsComplex = true;
                     }
                     else
@@ -479,13 +479,13 @@ namespace Graph3D.Graphs
             if (this.lineLength > 0)
             {
                 effect.Alpha = WireAlpha;
+                Matrix view = effect.View;
 
                 foreach (Vector3 fx in Cart2DGraph.FX_BLUR)
                 {
-                    // The translation is multiplied onto View and never reset, so each pass
-                    // through FX_BLUR moves the next offset on from the last one. The offsets
-                    // stack across the real and the imaginary curve.
-                    effect.View *= Matrix.CreateTranslation(fx);
+                    // Each offset of FX_BLUR is applied alone to the view, which is put back
+                    // afterwards for the imaginary curve and the markers.
+                    effect.View = view * Matrix.CreateTranslation(fx);
 
                     effect.GraphicsDevice.SetVertexBuffer(this.vertexFXBuffer);
                     foreach (var pass in effect.CurrentTechnique.Passes)
@@ -494,6 +494,7 @@ namespace Graph3D.Graphs
                         effect.GraphicsDevice.DrawPrimitives(PrimitiveType.LineList, 0, this.lineLength);
                     }
                 }
+                effect.View = view;
             }
         }
 
@@ -504,10 +505,11 @@ namespace Graph3D.Graphs
             if (this.lineImagLength > 0 && this.containsComplex && this.Complex)
             {
                 effect.Alpha = WireAlpha;
+                Matrix view = effect.View;
 
                 foreach (Vector3 fx in Cart2DGraph.FX_BLUR)
                 {
-                    effect.View *= Matrix.CreateTranslation(fx);
+                    effect.View = view * Matrix.CreateTranslation(fx);
 
                     effect.GraphicsDevice.SetVertexBuffer(this.vertexImagFXBuffer);
                     foreach (var pass in effect.CurrentTechnique.Passes)
@@ -516,6 +518,7 @@ namespace Graph3D.Graphs
                         effect.GraphicsDevice.DrawPrimitives(PrimitiveType.LineList, 0, this.lineImagLength);
                     }
                 }
+                effect.View = view;
             }
         }
 

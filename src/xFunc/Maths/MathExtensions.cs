@@ -1441,8 +1441,6 @@ namespace xFunc.Maths
         /// </summary>
         static Vector2 MeasureText(this TextExpression exp)
         {
-            bool isExponent = exp.IsChildOfExponent();
-
             float scale = exp.GetScale();
 
             if (MinSize == Vector2.Zero)
@@ -1464,8 +1462,8 @@ namespace xFunc.Maths
                         // index that DrawText passes to GetExpression.
                         charSize = exp.GetExpression(embeddedCount).Measure();
                     }
-                    // Bracket
-                    else if ((isExponent && (symbol == '(' || symbol == ')')))
+                    // Bracket: DrawText advances its full width at every scale.
+                    else if (symbol == '(' || symbol == ')')
                     {
                         Vector2 s = MeasureBracket();
                         charSize = new Vector2(s.X, s.Y * scale);
@@ -1890,7 +1888,7 @@ namespace xFunc.Maths
             if (binary is Add)
                 s = "+";
             else if (binary is Sub)
-                s = "-";
+                s = MINUS_OPERATOR.ToString();
             else if (binary is Mul)
                 s = "x";
             else if (binary is LessThan)
