@@ -1,3 +1,4 @@
+using System.Threading.Tasks;
 using Graph3D.Graphs;
 using Graph3D.Graphs.Abstracts;
 using Xunit;
@@ -67,7 +68,7 @@ namespace Graph3D.Tests.Core
         }
 
         [Fact]
-        public void SurfaceRebuildsOverFinerRanges()
+        public async Task SurfaceRebuildsOverFinerRanges()
         {
             var ranges = (app.Game.RangeX, app.Game.RangeY);
             try
@@ -83,13 +84,13 @@ namespace Graph3D.Tests.Core
                 var graph = app.Game.Graph;
                 foreach (var count in new[] { 200, 250 })
                 {
-                    System.Threading.Tasks.Task build = null;
+                    Task build = null;
                     app.OnGame(() =>
                     {
                         graph.Ranges["x"] = new Range(-10, 10, count);
                         build = graph.CreateAsync();
                     });
-                    Assert.True(build.Wait(AppFixture.Timeout));
+                    await build.WaitAsync(AppFixture.Timeout);
                     Assert.True(graph.IsLoaded);
                 }
             }
