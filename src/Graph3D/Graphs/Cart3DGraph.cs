@@ -430,8 +430,9 @@ namespace Graph3D.Graphs
 
                 // The sample grid is allocated on the first build, and again whenever the range
                 // counts no longer match its size.
-                if (results == null || results.GetLength(0) != rangeX.Count() || results.GetLength(1) != rangeY.Count())
-                    results = new Vector3[rangeX.Count(), rangeY.Count()];
+                int countX = rangeX.Count(), countY = rangeY.Count();
+                if (results == null || results.GetLength(0) != countX || results.GetLength(1) != countY)
+                    results = new Vector3[countX, countY];
                 // These track the minimum (m1..m3) and maximum (m4..m6) of x, y and z over the
                 // points inside the ranges. NaN means nothing has been seen yet. Only the z pair
                 // feeds the colour scale.
