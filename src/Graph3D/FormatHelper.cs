@@ -188,7 +188,7 @@ namespace Graph3D
             {
                 var index = '₀';
                 // Digits map to their subscript by offset from '₀'. For example, '3' becomes '₃'.
-                var newSubscript = (char)(((int)index) + (c - '0'));
+                var newSubscript = (char)(index + (c - '0'));
                 return newSubscript;
             }
 

@@ -87,7 +87,7 @@ namespace Graph3D.Android
             var request = new AdRequest
                 .Builder()
                 .AddTestDevice("TEST_DEVICE_ID")
-                .SetGender((int)AdRequest.GenderMale)
+                .SetGender(AdRequest.GenderMale)
                 .SetBirthday(new Java.Util.Date(DateTime.Now.Year - 1900 - 25, 1, 1, 0, 0))
                 .AddKeyword("education")
                 .AddKeyword("student")

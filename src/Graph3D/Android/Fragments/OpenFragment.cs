@@ -43,17 +43,17 @@ namespace Graph3D.Android.Fragments
 
             var view = inflater.Inflate(Resource.Layout.Open, container, false);
 
-            var setCancel = view.FindViewById<Button>(Resource.Id.cancel);
-            setCancel.Click += (a, b) =>
+            var cmdCancel = view.FindViewById<Button>(Resource.Id.cancel);
+            cmdCancel.Click += (a, b) =>
             {
                 Canceled?.Invoke(this, EventArgs.Empty);
             };
 
-            var setOpen = view.FindViewById<Button>(Resource.Id.open);
+            var cmdOpen = view.FindViewById<Button>(Resource.Id.open);
             // Open stays disabled until a list item is clicked, so Open always has a selection to
             // act on.
-            setOpen.Enabled = false;
-            setOpen.Click += (a, b) =>
+            cmdOpen.Enabled = false;
+            cmdOpen.Click += (a, b) =>
             {
                 vm.Open?.Execute(null);
                 Opened?.Invoke(this, EventArgs.Empty);
@@ -62,7 +62,7 @@ namespace Graph3D.Android.Fragments
             listView = view.FindViewById<ListView>(Resource.Id.storeItems);
             listView.ItemClick += (s, e) =>
             {
-                setOpen.Enabled = e.Position >= 0;
+                cmdOpen.Enabled = e.Position >= 0;
                 // A negative position clears the selection to null rather than passing an invalid
                 // index on.
                 vm.SelectedIndex = e.Position < 0 ? null : (int?)e.Position;

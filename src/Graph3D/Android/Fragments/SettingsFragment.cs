@@ -22,7 +22,6 @@ namespace Graph3D.Android.Fragments
             var view = inflater.Inflate(Resource.Layout.Settings, container, false);
 
             // find tabs
-            var tabs = view.FindViewById<ViewPager>(Resource.Id.viewpager);
             var tabLayout = view.FindViewById(Resource.Id.tabs) as TabLayout;
             TabLayout.Tab tab;
             // The adapter is created after both tabs are added, because its page count comes from
