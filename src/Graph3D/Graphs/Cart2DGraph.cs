@@ -177,10 +177,10 @@ namespace Graph3D.Graphs
 
                 object result = exp.Execute(this.Parameters);
 
-                if (result is double)
-                    return new Complex((double)result, 0);
-                else if (result is Complex)
-                    return (Complex)result;
+                if (result is double value)
+                    return new Complex(value, 0);
+                else if (result is Complex complex)
+                    return complex;
             }
             catch
             {
@@ -340,7 +340,7 @@ namespace Graph3D.Graphs
             {
                 this.Reset();
 
-                int i = 0;
+                int sampleCount = 0;
                 Vector3 color = this.Color.ToVector3();
 
                 Vector3 invertedColor = InvertColor(this.Color).ToVector3();
@@ -400,13 +400,13 @@ namespace Graph3D.Graphs
                     else if (y > fMax)
                         fMax = y;
 
-                    i++;
+                    sampleCount++;
                 }
                 // The first sample only sets lastPosition and adds no segment, so n samples give n
                 // - 1 line segments. The value is a primitive count for LineList, not a vertex
                 // count.
-                this.lineLength = i - 1;
-                this.lineImagLength = i - 1;
+                this.lineLength = sampleCount - 1;
+                this.lineImagLength = sampleCount - 1;
                 this.created = true;
             }
         }

@@ -80,7 +80,7 @@ namespace Graph3D.Graphs
         /// <param name="measurement">The measurement of angles (in radians or degrees).</param>
         /// <param name="min">The color for min value of the x-axis.</param>
         /// <param name="max">The color for max value of the x-axis.</param>
-        public Cart3DGraph(Microsoft.Xna.Framework.Game game, IExpression exp, AngleMeasurement measurement, Color min, Color max)
+        public Cart3DGraph(Game game, IExpression exp, AngleMeasurement measurement, Color min, Color max)
             : this(game, exp, measurement, new[] { min, new Color(250, 250, 160), max }) { }
 
         /// <summary>
@@ -97,7 +97,7 @@ namespace Graph3D.Graphs
         /// <exception cref="System.ArgumentNullException"><paramref name="exp"/> is <see langword="null"/>.</exception>
         /// <exception cref="System.ArgumentNullException"><paramref name="colors"/> is <see langword="null"/>.</exception>
         /// <exception cref="System.ArgumentOutOfRangeException"><paramref name="colors"/> does not have items.</exception>
-        public Cart3DGraph(Microsoft.Xna.Framework.Game game, IExpression exp, AngleMeasurement measurement, Color[] colors)
+        public Cart3DGraph(Game game, IExpression exp, AngleMeasurement measurement, Color[] colors)
             : base(game, measurement)
         {
             if (game == null)
@@ -319,8 +319,8 @@ namespace Graph3D.Graphs
         /// </summary>
         private Vector3 GetZColor(float z)
         {
-            var alpha = MapRange(z, (float)fMin, (float)fMax, 0f, 1f);
-            return BlendColor(Colors, alpha).ToVector3();
+            var fraction = MapRange(z, (float)fMin, (float)fMax, 0f, 1f);
+            return BlendColor(Colors, fraction).ToVector3();
         }
 
         /// <summary>
@@ -353,10 +353,9 @@ namespace Graph3D.Graphs
                 parameterY.Value = y;
                 parameterT.Value = t;
                 var result = Expression.Execute(Parameters);
-                if (result is double)
-                    return (double)result;
-                var complex = result as System.Numerics.Complex? ?? new System.Numerics.Complex();
-                if (result is System.Numerics.Complex)
+                if (result is double value)
+                    return value;
+                if (result is System.Numerics.Complex complex)
                 {
                     if (complex.Real == 0 && complex.Imaginary != 0)
                         return double.NaN;
@@ -425,7 +424,6 @@ namespace Graph3D.Graphs
 
                 var rangeX = Ranges["x"].Value;
                 var rangeY = Ranges["y"].Value;
-                var rangeZ = Ranges["z"].Value;
                 var t = Time;
 
                 // The sample grid is allocated on the first build, and again whenever the range
@@ -433,15 +431,14 @@ namespace Graph3D.Graphs
                 int countX = rangeX.Count(), countY = rangeY.Count();
                 if (results == null || results.GetLength(0) != countX || results.GetLength(1) != countY)
                     results = new Vector3[countX, countY];
-                // These track the minimum (m1..m3) and maximum (m4..m6) of x, y and z over the
-                // points inside the ranges. NaN means nothing has been seen yet. Only the z pair
-                // feeds the colour scale.
-                float m1 = float.NaN;
-                float m2 = float.NaN;
-                float m3 = float.NaN;
-                float m4 = float.NaN;
-                float m5 = float.NaN;
-                float m6 = float.NaN;
+                // These track the minimum and maximum of x, y and z over the points inside the
+                // ranges. NaN means nothing has been seen yet. Only the z pair feeds the colour scale.
+                float minX = float.NaN;
+                float minY = float.NaN;
+                float minZ = float.NaN;
+                float maxX = float.NaN;
+                float maxY = float.NaN;
+                float maxZ = float.NaN;
                 int xIndex = 0, yIndex = 0;
                 for (var x = rangeX.From; x <= rangeX.To; x += rangeX.Step)
                 {
@@ -457,18 +454,18 @@ namespace Graph3D.Graphs
                         results[xIndex, yIndex] = v;
                         if (IsInsideRange(v))
                         {
-                            if (float.IsNaN(m1) || m1 > v.X)
-                                m1 = v.X;
-                            if (float.IsNaN(m2) || m2 > v.Y)
-                                m2 = v.Y;
-                            if (float.IsNaN(m3) || m3 > v.Z)
-                                m3 = v.Z;
-                            if (float.IsNaN(m4) || m4 < v.X)
-                                m4 = v.X;
-                            if (float.IsNaN(m5) || m5 < v.Y)
-                                m5 = v.Y;
-                            if (float.IsNaN(m6) || m6 < v.Z)
-                                m6 = v.Z;
+                            if (float.IsNaN(minX) || minX > v.X)
+                                minX = v.X;
+                            if (float.IsNaN(minY) || minY > v.Y)
+                                minY = v.Y;
+                            if (float.IsNaN(minZ) || minZ > v.Z)
+                                minZ = v.Z;
+                            if (float.IsNaN(maxX) || maxX < v.X)
+                                maxX = v.X;
+                            if (float.IsNaN(maxY) || maxY < v.Y)
+                                maxY = v.Y;
+                            if (float.IsNaN(maxZ) || maxZ < v.Z)
+                                maxZ = v.Z;
                         }
                         yIndex++;
                     }
@@ -476,8 +473,8 @@ namespace Graph3D.Graphs
                 }
 
                 // If no point falls inside the ranges, fMin and fMax stay NaN.
-                fMin = m3;
-                fMax = m6;
+                fMin = minZ;
+                fMax = maxZ;
                 // xIndex and yIndex now hold the number of samples on each axis, so the limits are
                 // the number of cells. For example, 51 samples per axis give 50 by 50 cells and 2
                 // triangles per cell.

@@ -46,13 +46,12 @@ namespace xFunc.Maths.Extensions
         /// <param name="key">The key to convert.</param>
         public static int? GetNumber(MGMKeys key)
         {
-            // The numbers match MGMKeys.D0–D9 (48–57) and NumPad0–NumPad9 (96–105). For example,
-            // D7 is 55, giving 55 − 48 = 7, and NumPad3 is 99, giving 99 − 96 = 3.
-            int num = (int) key;
-            if (num >= 48 && num <= 57)
-                return num - 48;
-            if (num >= 96 && num <= 105)
-                return num - 96;
+            // The number is the offset from D0 on the top row or from NumPad0 on the keypad. For
+            // example, D7 gives 7 and NumPad3 gives 3.
+            if (key >= MGMKeys.D0 && key <= MGMKeys.D9)
+                return key - MGMKeys.D0;
+            if (key >= MGMKeys.NumPad0 && key <= MGMKeys.NumPad9)
+                return key - MGMKeys.NumPad0;
 
             // Any key outside both ranges returns null rather than throwing, which matches IsDigit
             // returning false.

@@ -184,7 +184,7 @@ namespace xFunc.Maths.Extensions
         /// <param name="content">Content manager responsible for loading.</param>
         public static void LoadContent(ContentManager content)
         {
-            // Only these fifteen textures are loaded; the other properties stay null unless
+            // Only these sixteen textures are loaded; the other properties stay null unless
             // assigned elsewhere, which is why Dispose uses ?. for them.
             Background = content.Load<Texture2D>("bg_button");
             Bracket = content.Load<Texture2D>("bracket");
