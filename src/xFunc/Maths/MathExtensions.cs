@@ -112,19 +112,19 @@ namespace xFunc.Maths
             }
             else if (exp.IsBinary())
             {
-                BinaryExpression exp1 = exp.AsBinary();
-                result = exp1.Left.Contains<T>() || exp1.Right.Contains<T>();
+                BinaryExpression binary = exp.AsBinary();
+                result = binary.Left.Contains<T>() || binary.Right.Contains<T>();
             }
             else if (exp.IsUnary())
             {
-                UnaryExpression exp1 = exp.AsUnary();
-                result = exp1.Argument.Contains<T>();
+                UnaryExpression unary = exp.AsUnary();
+                result = unary.Argument.Contains<T>();
             }
             else if (exp.HasDifferentParameters())
             {
-                DifferentParametersExpression exp1 = exp.AsDifferentParameters();
+                DifferentParametersExpression parameters = exp.AsDifferentParameters();
                 // Stops at the first argument that contains T. Arguments after it are not walked.
-                foreach (var arg in exp1.Arguments)
+                foreach (var arg in parameters.Arguments)
                     if (arg.Contains<T>())
                     {
                         result = true;
@@ -157,7 +157,7 @@ namespace xFunc.Maths
                     exp.IsChildOfIntegral() ||
                     exp.IsChildOfLog() ||
                     exp.IsBodyOfDerivative() ||
-                    exp.Parent is xFunc.Maths.Expressions.Condition)
+                    exp.Parent is Condition)
                 {
                     DrawBorder(exp, batch, position, FOCUSED_BORDER_COLOR, transform);
                 }
@@ -179,7 +179,6 @@ namespace xFunc.Maths
                         exp.Parent is Log ||
                         exp.Parent is Div ||
                         exp.Parent is DefiniteIntegral ||
-                        exp.Parent is Log ||
                         exp.Parent is MatrixExpression ||
                         exp.Parent is Vector ||
                         exp.Parent is Condition)
@@ -203,25 +202,25 @@ namespace xFunc.Maths
                     // and SpriteBatch throws if Begin is called while a batch is already open.
                     batch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, SamplerState.AnisotropicClamp, DepthStencilState.None, ScissorEnabled, null, transform);
 
-                    float extraNumberWidth = 0;
+                    float cursorOffsetX = 0;
                     // For numbers and text, the cursor's x offset is the width of the characters
                     // before the cursor index. An index of 0 keeps the cursor at the left edge.
                     if(exp is Number)
                     {
                         int index = exp.GetCursorIndex();
                         if(index > 0)
-                            extraNumberWidth = ((Number)exp).MeasureNumber(index).X;
+                            cursorOffsetX = ((Number)exp).MeasureNumber(index).X;
                     }
                     else if(exp is TextExpression)
                     {
                         int index = exp.GetCursorIndex();
                         if (index > 0)
-                            extraNumberWidth = ((TextExpression)exp).MeasureText(index).X;
+                            cursorOffsetX = ((TextExpression)exp).MeasureText(index).X;
                     }
                     else if(exp.IsLastIndex())
-                    extraNumberWidth = size.X;
+                    cursorOffsetX = size.X;
 
-                    int cursorX = (int)(position.X + extraNumberWidth);
+                    int cursorX = (int)(position.X + cursorOffsetX);
                     // This y value is only used to detect movement and to report the position. The
                     // visible bar below is centred on the node, using half the cursor height
                     // instead.
@@ -287,17 +286,17 @@ namespace xFunc.Maths
         /// total height. The gaps of 32 px and 96 px after the expression must stay in line with
         /// the extra 91 px width in MeasureCondition.
         /// </summary>
-        static void DrawCondition(this xFunc.Maths.Expressions.Condition exp, SpriteBatch batch, Vector2 position, Matrix transform)
+        static void DrawCondition(this Condition exp, SpriteBatch batch, Vector2 position, Matrix transform)
         {
             Vector2 size = exp.Measure();
-            Vector2 firstSize = exp.Expression.Measure();
-            Vector2 lastSize = exp.ConditionLogic.Measure();
+            Vector2 expressionSize = exp.Expression.Measure();
+            Vector2 conditionSize = exp.ConditionLogic.Measure();
             Color color = exp.IsChildFocused() ? FOCUS_COLOR : Color.White;
 
-            exp.Expression.Draw(batch, position + new Vector2(0, size.Y / 2f - firstSize.Y / 2f), transform);
-            DrawString(",", batch, position + new Vector2(firstSize.X, size.Y / 2f - MeasureCharacter('f').Y/2f + 4), 1, 1, transform, color);
-            DrawString("if", batch, position + new Vector2(firstSize.X + 32, size.Y / 2f - MeasureCharacter('f').Y/2f + 4), 1, 1, transform, color);
-            exp.ConditionLogic.Draw(batch, position + new Vector2(firstSize.X + 96, size.Y / 2f - lastSize.Y / 2f), transform);
+            exp.Expression.Draw(batch, position + new Vector2(0, size.Y / 2f - expressionSize.Y / 2f), transform);
+            DrawString(",", batch, position + new Vector2(expressionSize.X, size.Y / 2f - MeasureCharacter('f').Y/2f + 4), 1, 1, transform, color);
+            DrawString("if", batch, position + new Vector2(expressionSize.X + 32, size.Y / 2f - MeasureCharacter('f').Y/2f + 4), 1, 1, transform, color);
+            exp.ConditionLogic.Draw(batch, position + new Vector2(expressionSize.X + 96, size.Y / 2f - conditionSize.Y / 2f), transform);
         }
 
         /// <summary>
@@ -360,13 +359,13 @@ namespace xFunc.Maths
             // This is the length of the upper line piece, from y = 30 down to the top of the 63 px
             // tall middle piece, plus 1 px of overlap. For a height of 150: the distance between
             // 30 and 43.5 is 13.5, rounded up to 14, plus 1 gives 15.
-            int height2 = (int)Math.Ceiling(MathHelper.Distance(30, (height / 2f) - 31.5f)) + 1;
-            batch.Draw(Textures.CurlyBracketLineLeft, new Rectangle((int)Math.Ceiling(position.X), (int)Math.Floor(position.Y + 30), 40, height2), color);
+            int upperLineHeight = (int)Math.Ceiling(MathHelper.Distance(30, (height / 2f) - 31.5f)) + 1;
+            batch.Draw(Textures.CurlyBracketLineLeft, new Rectangle((int)Math.Ceiling(position.X), (int)Math.Floor(position.Y + 30), 40, upperLineHeight), color);
             // This is the length of the lower line piece, from the bottom of the middle piece down
             // to 30 px above the end. For a height of 150: the distance between 106.5 and 120 is
             // 13.5, rounded up to 14.
-            int h3 = (int)Math.Ceiling(MathHelper.Distance((height / 2f) + 31.5f, height - 30));
-            batch.Draw(Textures.CurlyBracketLineLeft, new Rectangle((int)Math.Ceiling(position.X), (int)Math.Floor(position.Y + height / 2f + 31.5f), 40, h3), color);
+            int lowerLineHeight = (int)Math.Ceiling(MathHelper.Distance((height / 2f) + 31.5f, height - 30));
+            batch.Draw(Textures.CurlyBracketLineLeft, new Rectangle((int)Math.Ceiling(position.X), (int)Math.Floor(position.Y + height / 2f + 31.5f), 40, lowerLineHeight), color);
             batch.Draw(Textures.CurlyBracketMidLeft, position + new Vector2(0, height / 2f - 31.5f), color);
             batch.Draw(Textures.CurlyBracketLowerLeft, position + new Vector2(0, height - 31), color);
             batch.End();
@@ -562,11 +561,11 @@ namespace xFunc.Maths
             // be a text node here.
             bool hasEmbeddedExpression = exp.Left.AsText().ContainsExpression();
 
-            int y = hasEmbeddedExpression ? 22 : 38;
+            int overlap = hasEmbeddedExpression ? 22 : 38;
 
             // For example, with an exponent 40 px high and a plain base, the base starts 40 - 38 =
             // 2 px below the top.
-            exp.Left.Draw(batch, new Vector2(position.X, (position.Y + rightSize.Y) - y), transform);
+            exp.Left.Draw(batch, new Vector2(position.X, (position.Y + rightSize.Y) - overlap), transform);
             exp.Right.Draw(batch, new Vector2(position.X + leftSize.X, position.Y), transform);
         }
 
@@ -612,16 +611,16 @@ namespace xFunc.Maths
 
             Color color = exp.IsChildFocused() ? FOCUS_COLOR : Color.White * 0.7f;
 
-            float sY = 0;
-            float sY2 = 0;
+            float radicandOffsetY = 0;
+            float indexOffsetY = 0;
 
             // Starting Y-value for the right argument. Necessary to calculate, because the default starting Y-value is accurate.
             // For example, square root of the number 2 (2) is higher than the root (2y).
             // y = 55 (because the value from the image which represents the root is 55px)
             if (rightSize.Y + 20 > leftSize.Y)
-                sY = rightSize.Y - leftSize.Y + 20;
+                radicandOffsetY = rightSize.Y - leftSize.Y + 20;
             else
-                sY2 = leftSize.Y - 20 - rightSize.Y;
+                indexOffsetY = leftSize.Y - 20 - rightSize.Y;
             /*
                 +--------------------+
                 | +------------------+
@@ -640,15 +639,15 @@ namespace xFunc.Maths
             // These are the pieces of the sign, drawn in order: the short ledge under the index,
             // the vertical stroke, the top bar over the radicand, and the hook image taken from a
             // 50×55 region of the texture.
-            batch.Draw(Textures.Background, new Rectangle((int)(position.X + 1), (int)(position.Y + leftSize.Y - 19 + sY), (int)rightSize.X + 1, 2), null, color, MathHelper.ToRadians(0), Vector2.Zero, SpriteEffects.None, 0);
-            batch.Draw(Textures.Background, new Rectangle((int)(position.X + 8 + rightSize.X), (int)(position.Y + sY), 2, (int)leftSize.Y), null, color, MathHelper.ToRadians(0), Vector2.Zero, SpriteEffects.None, 0);
-            batch.Draw(Textures.Background, new Rectangle((int)(position.X + 8 + rightSize.X), (int)(position.Y + sY), (int)leftSize.X + 10, 2), null, color, MathHelper.ToRadians(0), Vector2.Zero, SpriteEffects.None, 0);
-            batch.Draw(Textures.RootPart, new Rectangle((int)(position.X + 1 + rightSize.X), (int)(position.Y + leftSize.Y - 20 + sY), 15, 25), new Rectangle(0, 0, 50, 55), color);
+            batch.Draw(Textures.Background, new Rectangle((int)(position.X + 1), (int)(position.Y + leftSize.Y - 19 + radicandOffsetY), (int)rightSize.X + 1, 2), null, color, MathHelper.ToRadians(0), Vector2.Zero, SpriteEffects.None, 0);
+            batch.Draw(Textures.Background, new Rectangle((int)(position.X + 8 + rightSize.X), (int)(position.Y + radicandOffsetY), 2, (int)leftSize.Y), null, color, MathHelper.ToRadians(0), Vector2.Zero, SpriteEffects.None, 0);
+            batch.Draw(Textures.Background, new Rectangle((int)(position.X + 8 + rightSize.X), (int)(position.Y + radicandOffsetY), (int)leftSize.X + 10, 2), null, color, MathHelper.ToRadians(0), Vector2.Zero, SpriteEffects.None, 0);
+            batch.Draw(Textures.RootPart, new Rectangle((int)(position.X + 1 + rightSize.X), (int)(position.Y + leftSize.Y - 20 + radicandOffsetY), 15, 25), new Rectangle(0, 0, 50, 55), color);
             batch.End();
 
-            exp.Right.Draw(batch, new Vector2(position.X + 2, position.Y + sY2), transform);
+            exp.Right.Draw(batch, new Vector2(position.X + 2, position.Y + indexOffsetY), transform);
 
-            exp.Left.Draw(batch, new Vector2(position.X + 13 + rightSize.X, position.Y + 4 + sY), transform);
+            exp.Left.Draw(batch, new Vector2(position.X + 13 + rightSize.X, position.Y + 4 + radicandOffsetY), transform);
         }
 
         /// <summary>
@@ -830,14 +829,14 @@ namespace xFunc.Maths
             // solve(x
             exp.Argument.Draw(batch, new Vector2(position.X + funcNameSize.X + bracketSize.X + 3, position.Y + 1 + size.Y / 2f - argSize.Y / 2f), transform);
 
-            Vector2 comma = MeasureCharacter(',') * scale;
-            DrawCharacter(',', batch, position + new Vector2(argSize.X + bracketSize.X + funcNameSize.X + 5, size.Y / 2f - comma.Y / 2f), 1, scale, transform);
+            Vector2 commaSize = MeasureCharacter(',') * scale;
+            DrawCharacter(',', batch, position + new Vector2(argSize.X + bracketSize.X + funcNameSize.X + 5, size.Y / 2f - commaSize.Y / 2f), 1, scale, transform);
 
             // solve(x,y
-            exp.Variable.Draw(batch, position + new Vector2(funcNameSize.X + bracketSize.X + argSize.X + comma.X + 10, size.Y / 2f - varSize.Y / 2f), transform);
+            exp.Variable.Draw(batch, position + new Vector2(funcNameSize.X + bracketSize.X + argSize.X + commaSize.X + 10, size.Y / 2f - varSize.Y / 2f), transform);
 
             // solve(x,y)
-            DrawCloseBracket(batch, new Vector2(position.X + funcNameSize.X + comma.X + argSize.X + bracketSize.X + varSize.X + 10, position.Y), size.Y, color, transform);
+            DrawCloseBracket(batch, new Vector2(position.X + funcNameSize.X + commaSize.X + argSize.X + bracketSize.X + varSize.X + 10, position.Y), size.Y, color, transform);
 
             batch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, SamplerState.AnisotropicClamp, DepthStencilState.None, ScissorEnabled, null, transform);
             batch.DrawString(Fonts.ModernMath, "solve", new Vector2(position.X, position.Y + argSize.Y / 2f - funcNameSize.Y / 2f + 2), color, 0, Vector2.Zero, scale, SpriteEffects.None, 0);
@@ -850,13 +849,10 @@ namespace xFunc.Maths
         /// </summary>
         static void DrawUnaryMinus(this UnaryMinus exp, SpriteBatch batch, Vector2 position, Matrix transform)
         {
-            bool isExponent = exp.IsChildOfExponent();
-
             float scale = exp.GetScale();
 
-            string c = MINUS_OPERATOR.ToString();
             Vector2 bracketSize = MeasureBracket() * scale;
-            Vector2 charSize = Fonts.ModernMath.MeasureString(c) * scale * 0.65f;
+            Vector2 charSize = Fonts.ModernMath.MeasureString(MINUS_OPERATOR.ToString()) * scale * 0.65f;
 
             Color color = exp.IsChildFocused() ? FOCUS_COLOR : Color.White;
 
@@ -955,12 +951,12 @@ namespace xFunc.Maths
             /***
             *   To avoid shifting of formula, we will calculate delta height (deltaY)
             ***/
-            float firstSize = fromSize.Y + sigmaSize.Y + toSize.Y;
+            float columnHeight = fromSize.Y + sigmaSize.Y + toSize.Y;
             // deltaHeight is half of how much taller the body is than the symbol column. Adding it
             // to each piece of the column centres the column on the body. For example, with bounds
             // 20 px high each and a body 150 px high, the column is 118 px, so deltaHeight = 16.
-            float secondSize = bodySize.Y;
-            float difference = secondSize - firstSize;
+            float bodyHeight = bodySize.Y;
+            float difference = bodyHeight - columnHeight;
             float deltaY = (difference > 0) ? difference : 0;
 
             float deltaHeight = deltaY/2;
@@ -987,8 +983,6 @@ namespace xFunc.Maths
         /// </summary>
         static void DrawSum(this Sum exp, SpriteBatch batch, Vector2 position, Matrix transform)
         {
-            float scale = exp.GetScale();
-
             Vector2 fromSize = exp.From.Measure();
             Vector2 sigmaSize = new Vector2(78f, 78f);
             Vector2 toSize = exp.To.Measure();
@@ -999,9 +993,9 @@ namespace xFunc.Maths
             /***
             *   To avoid shifting of formula, we will calculate delta height (deltaY)
             ***/
-            float firstSize = fromSize.Y + sigmaSize.Y + toSize.Y;
-            float secondSize = bodySize.Y;
-            float difference = secondSize - firstSize;
+            float columnHeight = fromSize.Y + sigmaSize.Y + toSize.Y;
+            float bodyHeight = bodySize.Y;
+            float difference = bodyHeight - columnHeight;
             float deltaY = (difference > 0) ? difference : 0;
 
             float deltaHeight = deltaY / 2;
@@ -1185,10 +1179,8 @@ namespace xFunc.Maths
 
             batch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, SamplerState.AnisotropicClamp, DepthStencilState.None, ScissorEnabled, null, transform);
 
-            string text = exp.Name;
-
             // The name "e" is shown in a different color from other variables.
-            batch.DrawString(MathFont, text, position, exp.Name == "e" ? Color.YellowGreen : Color.OrangeRed, 0, Vector2.Zero, scale, SpriteEffects.None, 0f);
+            batch.DrawString(MathFont, exp.Name, position, exp.Name == "e" ? Color.YellowGreen : VARIABLE_COLOR, 0, Vector2.Zero, scale, SpriteEffects.None, 0f);
             batch.End();
         }
 
@@ -1213,7 +1205,7 @@ namespace xFunc.Maths
 
             bool isMinus = c == '-';
             if (isMinus)
-                c = '−';
+                c = MINUS_OPERATOR;
 
             int yPos = 2;
 
@@ -1230,8 +1222,8 @@ namespace xFunc.Maths
                 charSize *= 0.7f;
             }
 
-            // Arithmetic operators shrink to 0.65 and sit 2 px lower. All other glyphs sit 4 px
-            // lower, except '×', which is reset to 4 px below.
+            // Arithmetic operators shrink to 0.65 and sit 2 px lower, except '×', which sits 4 px
+            // lower like all other glyphs.
             if (c == '+' || isMult || c == '/' || c == '-' || isMinus)
             {
                 charSize *= 0.65f;
@@ -1424,12 +1416,12 @@ namespace xFunc.Maths
         static int GetCountOfPows(IExpression exp)
         {
             int countPow = 0;
-            IExpression temp = exp;
-            while (temp.Parent != null)
+            IExpression node = exp;
+            while (node.Parent != null)
             {
-                if (temp.Parent is Pow && temp.IsRightNode())
+                if (node.Parent is Pow && node.IsRightNode())
                     countPow++;
-                temp = temp.Parent;
+                node = node.Parent;
             }
             return countPow;
         }
@@ -1450,7 +1442,7 @@ namespace xFunc.Maths
 
             if (!String.IsNullOrEmpty(exp.Text))
             {
-                int embeddedCount = 0;
+                int charIndex = 0;
                 foreach (var symbol in exp.Text)
                 {
                     Vector2 charSize = new Vector2();
@@ -1458,9 +1450,7 @@ namespace xFunc.Maths
                     // Embedded expression
                     if (symbol == '$')
                     {
-                        // embeddedCount is raised for every character, so it holds the character
-                        // index that DrawText passes to GetExpression.
-                        charSize = exp.GetExpression(embeddedCount).Measure();
+                        charSize = exp.GetExpression(charIndex).Measure();
                     }
                     // Bracket: DrawText advances its full width at every scale.
                     else if (symbol == '(' || symbol == ')')
@@ -1477,7 +1467,7 @@ namespace xFunc.Maths
                     size.X += charSize.X;
                     size.Y = Math.Max(size.Y, charSize.Y);
 
-                    embeddedCount++;
+                    charIndex++;
                 }
             }
             else
@@ -1516,7 +1506,7 @@ namespace xFunc.Maths
 
             bool isMinus = c == '-';
             if (isMinus)
-                c = '−';
+                c = MINUS_OPERATOR;
 
             if (c == '≡')
                 c = '=';
@@ -1583,10 +1573,10 @@ namespace xFunc.Maths
 
             Vector2 size = new Vector2(0, exp.Measure().Y);
 
-            int embeddedCount = 0;
+            int charIndex = 0;
             foreach (var symbol in exp.Text)
             {
-                if (embeddedCount >= index)
+                if (charIndex >= index)
                     break;
 
                 Vector2 charSize = new Vector2();
@@ -1594,7 +1584,7 @@ namespace xFunc.Maths
                 // Embedded expression
                 if (symbol == '$')
                 {
-                    charSize = exp.GetExpression(embeddedCount).Measure();
+                    charSize = exp.GetExpression(charIndex).Measure();
                 }
                 // Bracket
                 else if ((isExponent && (symbol == '(' || symbol == ')')))
@@ -1611,7 +1601,7 @@ namespace xFunc.Maths
 
                 size.X += charSize.X;
 
-                embeddedCount++;
+                charIndex++;
             }
 
             return size;
@@ -1741,7 +1731,7 @@ namespace xFunc.Maths
 
             Vector2 argSize = unary.Argument.Measure();
 
-            return new Vector2(funcSize.X + argSize.X, (float)Math.Max(funcSize.Y, argSize.Y) + 2);
+            return new Vector2(funcSize.X + argSize.X, Math.Max(funcSize.Y, argSize.Y) + 2);
         }
 
         static Vector2 MeasureSolve(this Solve solve)
@@ -1752,11 +1742,11 @@ namespace xFunc.Maths
             funcSize.X += 37;
 
             Vector2 argSize = solve.Argument.Measure();
-            Vector2 charSize = MeasureCharacter(',') * scale;
+            Vector2 commaSize = MeasureCharacter(',') * scale;
             Vector2 varSize = solve.Variable.Measure();
 
             // The 6 px covers the gaps around the comma and the variable that DrawSolve adds.
-            return new Vector2(funcSize.X + argSize.X + charSize.X + varSize.X + 6, (float)Math.Max(Math.Max(funcSize.Y, argSize.Y), varSize.Y) + 2);
+            return new Vector2(funcSize.X + argSize.X + commaSize.X + varSize.X + 6, Math.Max(Math.Max(funcSize.Y, argSize.Y), varSize.Y) + 2);
         }
 
         /// <summary>
@@ -1921,7 +1911,7 @@ namespace xFunc.Maths
 
             Vector2 operationSize = MathFont.MeasureString(s);
 
-            return new Vector2(leftSize.X + rightSize.X + operationSize.X, (float)Math.Max(leftSize.Y, rightSize.Y));
+            return new Vector2(leftSize.X + rightSize.X + operationSize.X, Math.Max(leftSize.Y, rightSize.Y));
         }
 
         /// <summary>
@@ -1936,10 +1926,10 @@ namespace xFunc.Maths
 
             bool hasEmbeddedExpression = exp.Left.AsText().ContainsExpression();
 
-            int y = hasEmbeddedExpression ? 22 : 38;
+            int overlap = hasEmbeddedExpression ? 22 : 38;
 
             float width = leftSize.X + rightSize.X;
-            float height = leftSize.Y + (rightSize.Y - y);
+            float height = leftSize.Y + (rightSize.Y - overlap);
 
             bool isSingleExpression = exp.IsSingleExpression();
 
@@ -1949,7 +1939,7 @@ namespace xFunc.Maths
             if (isSingleExpression)
                 return new Vector2(width, height);
 
-            float a = rightSize.Y - y + (leftSize.Y / 2);
+            float a = rightSize.Y - overlap + (leftSize.Y / 2);
             float b = a - height / 2;
 
             return new Vector2(width, height + b * 2);
@@ -1960,20 +1950,17 @@ namespace xFunc.Maths
             Vector2 rightSize = exp.Right.Measure();
             Vector2 leftSize = exp.Left.Measure();
 
-            float sY = 0;
-            float sY2 = 0;
+            float radicandOffsetY = 0;
 
             // Starting Y-value for the right argument. Necessary to calculate, because the default starting Y-value is accurate.
             // For example, square root of the number 2 (2) is higher than the root (2y).
             // y = 55 (because the value from the image which represents the root is 55px)
             if (rightSize.Y + 20 > leftSize.Y)
-                sY = rightSize.Y - leftSize.Y + 20;
-            else
-                sY2 = leftSize.Y - 20 - rightSize.Y;
+                radicandOffsetY = rightSize.Y - leftSize.Y + 20;
 
             // The width adds 19 px for the sign between the index and the radicand. The height
-            // adds sY and 8 px of margin.
-            return new Vector2(rightSize.X + leftSize.X + 19, leftSize.Y + sY + 8);
+            // adds radicandOffsetY and 8 px of margin.
+            return new Vector2(rightSize.X + leftSize.X + 19, leftSize.Y + radicandOffsetY + 8);
         }
 
         static Vector2 MeasureLog(this Log exp)
@@ -1983,7 +1970,7 @@ namespace xFunc.Maths
             Vector2 leftSize = exp.Left.Measure();
 
             // The height is at least 60 px. The base and argument overlap by 20 px vertically.
-            return new Vector2(charSize.X + rightSize.X + leftSize.X + 7, (float)Math.Max(60, rightSize.Y + leftSize.Y - 20));
+            return new Vector2(charSize.X + rightSize.X + leftSize.X + 7, Math.Max(60, rightSize.Y + leftSize.Y - 20));
         }
 
         static Vector2 MeasureDiv(this Div div)
@@ -1996,9 +1983,9 @@ namespace xFunc.Maths
             bool isEmbedded = !div.IsSingleExpression();
 
             if (isEmbedded)
-                return new Vector2((float)Math.Max(leftSize.X, rightSize.X) + 6, (float)Math.Max(leftSize.Y, rightSize.Y) * 2 + 3);
+                return new Vector2(Math.Max(leftSize.X, rightSize.X) + 6, Math.Max(leftSize.Y, rightSize.Y) * 2 + 3);
 
-            return new Vector2((float)Math.Max(leftSize.X, rightSize.X) + 6, leftSize.Y + rightSize.Y + 3);
+            return new Vector2(Math.Max(leftSize.X, rightSize.X) + 6, leftSize.Y + rightSize.Y + 3);
         }
 
         /// <summary>
@@ -2023,10 +2010,10 @@ namespace xFunc.Maths
 
         static Vector2 MeasureCondition(this Condition condition)
         {
-            Vector2 firstSize = condition.Expression.Measure();
-            Vector2 lastSize = condition.ConditionLogic.Measure();
+            Vector2 expressionSize = condition.Expression.Measure();
+            Vector2 conditionSize = condition.ConditionLogic.Measure();
 
-            return new Vector2(firstSize.X + lastSize.X + 91, (float)Math.Max(firstSize.Y, lastSize.Y));
+            return new Vector2(expressionSize.X + conditionSize.X + 91, Math.Max(expressionSize.Y, conditionSize.Y));
         }
         #endregion
 
@@ -2126,9 +2113,9 @@ namespace xFunc.Maths
                 {
                     Pow p = exp as Pow;
                     bool hasEmbeddedExpression = p.Left.AsText().ContainsExpression();
-                    int y = hasEmbeddedExpression ? 22 : 38;
+                    int overlap = hasEmbeddedExpression ? 22 : 38;
                     Vector2 leftSize = p.Left.Measure();
-                    return p.Right.Measure().Y - y + leftSize.Y / 2;
+                    return p.Right.Measure().Y - overlap + leftSize.Y / 2;
                 }
             }
 
