@@ -19,11 +19,6 @@ namespace xFunc.Maths
         {
             cursorIndexes = new Dictionary<IExpression, int>();
             lastIndexes = new Dictionary<IExpression, int>();
-
-            #region Initialize cursor dictionaries
-            lastIndexes = new Dictionary<IExpression, int>();
-            cursorIndexes = new Dictionary<IExpression, int>();
-            #endregion
         }
 
         /// <summary>
@@ -81,9 +76,9 @@ namespace xFunc.Maths
             SetCursorIndex(exp, exp.GetCursorIndex() + 1);
         }
 
-        public static void DecrementIndex(this IExpression number)
+        public static void DecrementIndex(this IExpression exp)
         {
-            SetCursorIndex(number, number.GetCursorIndex() - 1);
+            SetCursorIndex(exp, exp.GetCursorIndex() - 1);
         }
 
         public static bool IsLeftNode(this IExpression exp)
@@ -166,46 +161,46 @@ namespace xFunc.Maths
                     }
                     else if (child.Parent.IsProduct())
                     {
-                        Product sum = child.Parent.AsProduct();
-                        if (child == sum.Variable)
+                        Product product = child.Parent.AsProduct();
+                        if (child == product.Variable)
                         {
                             child.FocusParent();
                             var expr = GetFocusedExpression();
                             expr.SetLastIndex(expr.GetCursorIndex() - 1);
                         }
-                        else if (child == sum.Arguments[1])
+                        else if (child == product.Arguments[1])
                         {
-                            sum.Arguments[4].Focus();
+                            product.Arguments[4].Focus();
                         }
-                        else if (child == sum.Arguments[2])
+                        else if (child == product.Arguments[2])
                         {
-                            sum.Arguments[1].Focus();
+                            product.Arguments[1].Focus();
                         }
-                        else if (child == sum.Arguments[0])
+                        else if (child == product.Arguments[0])
                         {
-                            sum.Arguments[2].Focus();
+                            product.Arguments[2].Focus();
                         }
                     }
                     else if (child.Parent.IsIntegral())
                     {
-                        DefiniteIntegral sum = child.Parent.AsDefiniteIntegral();
-                        if (child == sum.Left)
+                        DefiniteIntegral integral = child.Parent.AsDefiniteIntegral();
+                        if (child == integral.Left)
                         {
                             child.FocusParent();
                             var expr = GetFocusedExpression();
                             expr.SetLastIndex(expr.GetCursorIndex() - 1);
                         }
-                        else if (child == sum.Right)
+                        else if (child == integral.Right)
                         {
-                            sum.Left.Focus();
+                            integral.Left.Focus();
                         }
-                        else if (child == sum.Body)
+                        else if (child == integral.Body)
                         {
-                            sum.Right.Focus();
+                            integral.Right.Focus();
                         }
-                        else if (child == sum.Variable)
+                        else if (child == integral.Variable)
                         {
-                            sum.Body.Focus();
+                            integral.Body.Focus();
                         }
                     }
                     else if(child.Parent.IsDerivative())
@@ -252,8 +247,8 @@ namespace xFunc.Maths
                         {
                             // This branch casts to a matrix. For a vector parent col is always 0,
                             // so it is only reached for a matrix.
-                            var temp = parent.AsMatrix();
-                            ((Vector)temp.Arguments[row]).Arguments[col - 1].Focus();
+                            var matrix = parent.AsMatrix();
+                            ((Vector)matrix.Arguments[row]).Arguments[col - 1].Focus();
                         }
                         else if(row > 0)
                         {
@@ -282,8 +277,8 @@ namespace xFunc.Maths
                         // leaves the root.
                         if (child.IsLeftNode())
                         {
-                            BinaryExpression deg = child.Parent as BinaryExpression;
-                            deg.Right.Focus();
+                            BinaryExpression root = child.Parent as BinaryExpression;
+                            root.Right.Focus();
                         }
                         else
                         {
@@ -313,7 +308,7 @@ namespace xFunc.Maths
                         }
                         if(index > 0)
                         {
-                            ((Condition)child.Parent).Arguments[index - 1].Focus();
+                            cond.Arguments[index - 1].Focus();
                         }
                         else
                         {
@@ -337,21 +332,17 @@ namespace xFunc.Maths
                     {
                         Console.WriteLine();
                     }
-                    else if(child.Parent is Solve)
+                    else if(child.Parent is Solve eq)
                     {
-                        Solve eq;
-                        if((eq = (child.Parent as Solve)) != null)
+                        if (child == eq.Argument)
                         {
-                            if (child == eq.Argument)
-                            {
-                                child.FocusParent();
-                                var expr = GetFocusedExpression();
-                                expr.SetLastIndex(expr.GetCursorIndex() - 1);
-                            }
-                            else if (child == eq.Variable)
-                            {
-                                eq.Argument.Focus();
-                            }
+                            child.FocusParent();
+                            var expr = GetFocusedExpression();
+                            expr.SetLastIndex(expr.GetCursorIndex() - 1);
+                        }
+                        else if (child == eq.Variable)
+                        {
+                            eq.Argument.Focus();
                         }
                     }
                     else
@@ -361,8 +352,8 @@ namespace xFunc.Maths
                         // operator.
                         if (child.IsRightNode())
                         {
-                            BinaryExpression deg = child.Parent as BinaryExpression;
-                            deg.Left.Focus();
+                            BinaryExpression binary = child.Parent as BinaryExpression;
+                            binary.Left.Focus();
                         }
                         else
                         {
@@ -427,20 +418,20 @@ namespace xFunc.Maths
                     }
                     else if (child.Parent.IsProduct())
                     {
-                        Product sum = child.Parent.AsProduct();
-                        if (child == sum.Variable)
+                        Product product = child.Parent.AsProduct();
+                        if (child == product.Variable)
                         {
-                            sum.Arguments[1].Focus();
+                            product.Arguments[1].Focus();
                         }
-                        else if (child == sum.Arguments[1])
+                        else if (child == product.Arguments[1])
                         {
-                            sum.Arguments[2].Focus();
+                            product.Arguments[2].Focus();
                         }
-                        else if (child == sum.Arguments[2])
+                        else if (child == product.Arguments[2])
                         {
-                            sum.Arguments[0].Focus();
+                            product.Arguments[0].Focus();
                         }
-                        else if (child == sum.Arguments[0])
+                        else if (child == product.Arguments[0])
                         {
                             child.FocusParent();
                             GetFocusedExpression().IncrementIndex();
@@ -448,20 +439,20 @@ namespace xFunc.Maths
                     }
                     else if (child.Parent.IsIntegral())
                     {
-                        DefiniteIntegral sum = child.Parent.AsDefiniteIntegral();
-                        if (child == sum.Left)
+                        DefiniteIntegral integral = child.Parent.AsDefiniteIntegral();
+                        if (child == integral.Left)
                         {
-                            sum.Right.Focus();
+                            integral.Right.Focus();
                         }
-                        else if (child == sum.Right)
+                        else if (child == integral.Right)
                         {
-                            sum.Body.Focus();
+                            integral.Body.Focus();
                         }
-                        else if (child == sum.Body)
+                        else if (child == integral.Body)
                         {
-                            sum.Variable.Focus();
+                            integral.Variable.Focus();
                         }
-                        else if (child == sum.Variable)
+                        else if (child == integral.Variable)
                         {
                             child.FocusParent();
                             GetFocusedExpression().IncrementIndex();
@@ -523,7 +514,7 @@ namespace xFunc.Maths
                             // The Condition's own index is bumped before focus moves to the next
                             // slot. This makes the condition count as entered from the left.
                             child.Parent.IncrementIndex();
-                            ((Condition)child.Parent).Arguments[index + 1].Focus();
+                            cond.Arguments[index + 1].Focus();
                         }
                         else
                         {
@@ -543,20 +534,16 @@ namespace xFunc.Maths
                             }
                         }
                     }
-                    else if(child.Parent is Solve)
+                    else if(child.Parent is Solve eq)
                     {
-                        Solve eq;
-                        if((eq = (child.Parent as Solve)) != null)
+                        if (child == eq.Argument)
                         {
-                            if (child == eq.Argument)
-                            {
-                                eq.Variable.Focus();
-                            }
-                            else if (child == eq.Variable)
-                            {
-                                child.FocusParent();
-                                GetFocusedExpression().IncrementIndex();
-                            }
+                            eq.Variable.Focus();
+                        }
+                        else if (child == eq.Variable)
+                        {
+                            child.FocusParent();
+                            GetFocusedExpression().IncrementIndex();
                         }
                     }
                     else if(child.Parent.HasDifferentParameters() && !(child.Parent is Round))
@@ -600,8 +587,8 @@ namespace xFunc.Maths
                         // is the reverse of the left and right order of normal binary operands.
                         if (child.IsRightNode())
                         {
-                            BinaryExpression deg = child.Parent as BinaryExpression;
-                            deg.Left.Focus();
+                            BinaryExpression root = child.Parent as BinaryExpression;
+                            root.Left.Focus();
                         }
                         else
                         {
@@ -611,8 +598,8 @@ namespace xFunc.Maths
                     }
                     else if (child.IsLeftNode())
                     {
-                        BinaryExpression deg = child.Parent as BinaryExpression;
-                        deg.Right.Focus();
+                        BinaryExpression binary = child.Parent as BinaryExpression;
+                        binary.Right.Focus();
                     }
                     else
                     {
@@ -772,19 +759,19 @@ namespace xFunc.Maths
             }
             else if(exp is Product)
             {
-                Product sum = exp.AsProduct();
-                if (sum.Parent.IsIndexFromLeft())
-                    sum.Variable.Focus();
-                else if (sum.Parent.IsIndexFromRight())
-                    sum.Body.Focus();
+                Product product = exp.AsProduct();
+                if (product.Parent.IsIndexFromLeft())
+                    product.Variable.Focus();
+                else if (product.Parent.IsIndexFromRight())
+                    product.Body.Focus();
             }
             else if(exp is DefiniteIntegral)
             {
-                DefiniteIntegral sum = exp.AsDefiniteIntegral();
-                if (sum.Parent.IsIndexFromLeft())
-                    sum.Left.Focus();
-                else if (sum.Parent.IsIndexFromRight())
-                    sum.Variable.Focus();
+                DefiniteIntegral integral = exp.AsDefiniteIntegral();
+                if (integral.Parent.IsIndexFromLeft())
+                    integral.Left.Focus();
+                else if (integral.Parent.IsIndexFromRight())
+                    integral.Variable.Focus();
             }
             else if(exp is Derivative)
             {
@@ -806,40 +793,28 @@ namespace xFunc.Maths
             {
                 focusedExpression = exp;
             }
-            else if(exp is MultiCondition)
+            else if(exp is MultiCondition multiCondition)
             {
-                MultiCondition cond;
-                if((cond = (exp as MultiCondition)) != null)
-                {
-                    if (exp.Parent.IsIndexFromLeft())
-                        cond.Arguments[0].Focus();
-                    else if (exp.Parent.IsIndexFromRight())
-                        cond.Arguments[cond.Arguments.Length - 1].Focus();
-                }
+                if (exp.Parent.IsIndexFromLeft())
+                    multiCondition.Arguments[0].Focus();
+                else if (exp.Parent.IsIndexFromRight())
+                    multiCondition.Arguments[multiCondition.Arguments.Length - 1].Focus();
             }
-            else if(exp is Condition)
+            else if(exp is Condition cond)
             {
-                Condition cond;
-                if((cond = (exp as Condition)) != null)
-                {
-                    // A Condition takes its direction from its grandparent, which is the text
-                    // around the MultiCondition, not from the MultiCondition itself.
-                    if (exp.Parent.Parent.IsIndexFromLeft())
-                        cond.Arguments[0].Focus();
-                    else if (exp.Parent.Parent.IsIndexFromRight())
-                        cond.Arguments[cond.Arguments.Length - 1].Focus();
-                }
+                // A Condition takes its direction from its grandparent, which is the text
+                // around the MultiCondition, not from the MultiCondition itself.
+                if (exp.Parent.Parent.IsIndexFromLeft())
+                    cond.Arguments[0].Focus();
+                else if (exp.Parent.Parent.IsIndexFromRight())
+                    cond.Arguments[cond.Arguments.Length - 1].Focus();
             }
-            else if(exp is Solve)
+            else if(exp is Solve eq)
             {
-                Solve eq;
-                if((eq = (exp as Solve)) != null)
-                {
-                    if (eq.Parent.IsIndexFromLeft())
-                        eq.Argument.Focus();
-                    else if (eq.Parent.IsIndexFromRight())
-                        eq.Variable.Focus();
-                }
+                if (eq.Parent.IsIndexFromLeft())
+                    eq.Argument.Focus();
+                else if (eq.Parent.IsIndexFromRight())
+                    eq.Variable.Focus();
             }
         }
 
@@ -887,8 +862,7 @@ namespace xFunc.Maths
         {
             if (exp == null)
                 throw new ArgumentNullException("exp");
-            TextExpression txt = null;
-            txt = exp as TextExpression;
+            TextExpression txt = exp as TextExpression;
             if (txt == null)
                 txt = new TextExpression(exp);
             return txt;
@@ -945,7 +919,7 @@ namespace xFunc.Maths
             {
                 // The && binds tighter than ||, so the check is true for the right operand of a
                 // Pow or of a Root, or when any ancestor is such an operand.
-                if(exp.Parent is Pow && exp.IsRightNode() || (exp.Parent is Expressions.Root && exp.IsRightNode()) || exp.Parent.IsChildOfExponent())
+                if(exp.Parent is Pow && exp.IsRightNode() || (exp.Parent is Root && exp.IsRightNode()) || exp.Parent.IsChildOfExponent())
                 {
                     return true;
                 }
@@ -963,32 +937,20 @@ namespace xFunc.Maths
                 return false;
             if (exp.IsFocused())
                 return true;
-            if(exp is UnaryExpression)
+            if(exp is UnaryExpression un)
             {
-                UnaryExpression un;
-                if((un = exp as UnaryExpression) != null)
-                {
-                    return un.Argument.IsAnyChildFocused();
-                }
+                return un.Argument.IsAnyChildFocused();
             }
-            else if(exp is BinaryExpression)
+            else if(exp is BinaryExpression bin)
             {
-                BinaryExpression bin;
-                if ((bin = exp as BinaryExpression) != null)
-                {
-                    return bin.Left.IsAnyChildFocused() || bin.Right.IsAnyChildFocused();
-                }
+                return bin.Left.IsAnyChildFocused() || bin.Right.IsAnyChildFocused();
             }
-            else if(exp is DifferentParametersExpression)
+            else if(exp is DifferentParametersExpression dif)
             {
-                DifferentParametersExpression dif;
-                if ((dif = exp as DifferentParametersExpression) != null)
+                foreach(var arg in dif.Arguments)
                 {
-                    foreach(var arg in dif.Arguments)
-                    {
-                        if (arg.IsAnyChildFocused())
-                            return true;
-                    }
+                    if (arg.IsAnyChildFocused())
+                        return true;
                 }
             }
             return false;
@@ -1258,13 +1220,13 @@ namespace xFunc.Maths
             bool result = false;
             if (exp.IsBinary())
             {
-                BinaryExpression exps = exp.AsBinary();
-                result = exps.Left.Validate() && exps.Right.Validate();
+                BinaryExpression binary = exp.AsBinary();
+                result = binary.Left.Validate() && binary.Right.Validate();
             }
             else if (exp.IsUnary())
             {
-                UnaryExpression exps = exp.AsUnary();
-                result = exps.Argument.Validate();
+                UnaryExpression unary = exp.AsUnary();
+                result = unary.Argument.Validate();
             }
             else if (exp.IsVariable())
             {
@@ -1277,10 +1239,10 @@ namespace xFunc.Maths
             else if (exp.HasDifferentParameters())
             {
                 result = true;
-                DifferentParametersExpression exps = exp.AsDifferentParameters();
+                DifferentParametersExpression parameters = exp.AsDifferentParameters();
                 // The loop does not stop at the first failure, so every argument still gets its
                 // own valid state stored.
-                foreach (var param in exps.Arguments)
+                foreach (var param in parameters.Arguments)
                 {
                     if (!param.Validate())
                         result = false;
@@ -1288,14 +1250,14 @@ namespace xFunc.Maths
             }
             else if (exp is TextExpression)
             {
-                TextExpression txtexp = exp.AsText();
-                if (!txtexp.IsEmpty())
+                TextExpression text = exp.AsText();
+                if (!text.IsEmpty())
                 {
                     try
                     {
                         // Text is valid when the parser returns a result without throwing. Any
                         // exception counts as invalid and is only written to the console.
-                        result = testParser.Parse(txtexp.ToString()) != null;
+                        result = testParser.Parse(text.ToString()) != null;
                     }
                     catch (Exception e)
                     {
