@@ -31,7 +31,6 @@ namespace xFunc.Maths.Extensions
 
         private string text;
         private Dictionary<int, IExpression> innerExpressions;
-        private string tmp = string.Empty;
 
         public TextExpression()
         {
@@ -182,19 +181,16 @@ namespace xFunc.Maths.Extensions
         {
             if (exp is Variable variable)
             {
-                tmp += variable.Name;
                 return variable.Name;
             }
 
             if (exp is Number number)
             {
-                tmp += number.ToString();
                 return number.ToString();
             }
 
             if (exp is UnaryExpression unary)
             {
-                tmp += "$";
                 char key = StoreExpr(exp);
                 // The argument is replaced in the tree, so the unary node now owns an editable
                 // TextExpression.
@@ -204,7 +200,6 @@ namespace xFunc.Maths.Extensions
 
             if (exp is Matrix matrix)
             {
-                tmp += "$";
                 char key = StoreExpr(exp);
                 // Each row is rebuilt as a new Vector of TextExpression cells. A cell that is
                 // already a TextExpression is reused.
@@ -219,7 +214,7 @@ namespace xFunc.Maths.Extensions
                         TextExpression cell = item as TextExpression ?? new TextExpression(item);
                         // The old item is given its new wrapper as parent, so lookups that walk up
                         // from it reach the cell.
-                        oldRow.Arguments[column].Parent = cell;
+                        item.Parent = cell;
                         cell.Parent = newRow;
                         newRow[column] = cell;
                     }
@@ -230,14 +225,13 @@ namespace xFunc.Maths.Extensions
 
             if (exp is Vector vector)
             {
-                tmp += "$";
                 char key = StoreExpr(exp);
                 var items = new TextExpression[vector.Arguments.Length];
                 for (int i = 0; i < vector.Arguments.Length; i++)
                 {
                     IExpression item = vector[i];
                     items[i] = item as TextExpression ?? new TextExpression(item);
-                    vector[i].Parent = items[i];
+                    item.Parent = items[i];
                     items[i].Parent = vector;
                 }
                 vector.Arguments = items;
@@ -246,7 +240,6 @@ namespace xFunc.Maths.Extensions
 
             if (exp is MultiCondition multiCondition)
             {
-                tmp += "$";
                 char key = StoreExpr(multiCondition);
                 for (int i = 0; i < multiCondition.Arguments.Length; i++)
                 {
@@ -267,7 +260,6 @@ namespace xFunc.Maths.Extensions
 
             if (exp is DifferentParametersExpression parameters)
             {
-                tmp += "$";
                 char key = StoreExpr(exp);
                 var arguments = new IExpression[parameters.Arguments.Length];
                 for (int i = 0; i < parameters.Arguments.Length; i++)
@@ -311,7 +303,6 @@ namespace xFunc.Maths.Extensions
                 {
                     char key = StoreExpr(exp);
                     result = key.ToString();
-                    tmp += "$";
                     binary.Left = new TextExpression(binary.Left);
                     binary.Right = new TextExpression(binary.Right);
                 }
@@ -325,11 +316,9 @@ namespace xFunc.Maths.Extensions
                 if (needsBrackets)
                     result += ")";
 
-                tmp += result;
                 return result;
             }
 
-            tmp += exp.ToString();
             return exp.ToString();
         }
 
@@ -1276,7 +1265,6 @@ namespace xFunc.Maths.Extensions
             // For example, with the cursor at 4 and base "12", startIndex is 2 and both characters
             // are removed from the text.
             int startIndex = InputExtensions.GetCursorIndex(this) - baseText.Length;
-            string removed = Text.Substring(startIndex, baseText.Length);
             Text = Text.Remove(startIndex, baseText.Length);
             InputExtensions.SetCursorIndex(this, InputExtensions.GetCursorIndex(this) - baseText.Length);
 
@@ -1307,12 +1295,12 @@ namespace xFunc.Maths.Extensions
 
             // Keys past the removed base move down by its length, lowest first, so that a moved key
             // never overwrites one not yet moved. The new '$' sits at startIndex.
-            var keysToShift = InnerExpressions.Where(i => i.Key > startIndex + removed.Length - 1).Select(k => k.Key).OrderBy(k => k).ToArray();
+            var keysToShift = InnerExpressions.Where(i => i.Key > startIndex + baseText.Length - 1).Select(k => k.Key).OrderBy(k => k).ToArray();
             foreach (int key in keysToShift)
             {
                 IExpression moved = InnerExpressions[key];
                 InnerExpressions.Remove(key);
-                InnerExpressions[key - removed.Length] = moved;
+                InnerExpressions[key - baseText.Length] = moved;
             }
 
             if (exponent.Length > 0)
